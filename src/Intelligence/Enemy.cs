@@ -11,6 +11,15 @@ using TEA;
 namespace Intelligence
 {
     /// <summary>
+    /// Facing direction as a sign: it is negated to turn and multiplied into movement.
+    /// </summary>
+    enum FaceDirection
+    {
+        Left = -1,
+        Right = 1
+    }
+
+    /// <summary>
     /// A monster who is impeding the player's progress.
     /// </summary>
     public class Enemy

@@ -20,6 +20,10 @@ namespace Intelligence
 {
     public class Level : IDisposable
     {
+        // Tile size in pixels, read by the player's collision code.
+        public const int tileWidth = Tile.Width;
+        public const int tileHeight = Tile.Height;
+
         // Entity layer is used for gems and the Player.
         private const int EntityLayer = 2;
 
@@ -557,7 +561,7 @@ namespace Intelligence
 
                 UpdateEnemies(gameTime, ref player, sound, camera, achievementHandler, achievements);
                 // A spike hits when the player's box contains the spike tile's centre. Damage
-                // lands on every frame the player is not in Hit. Only an Idle player is switched
+                // lands on every frame the player is not in Hit. Only a Normal player is switched
                 // to Hit and given 1000 ms of invincibility.
                 foreach (var s in spikes)
                 {
@@ -575,7 +579,7 @@ namespace Intelligence
                                 OnPlayerKilled(ref player);
                             }
                         }
-                        if (player.currentState == Player.CurrentState.Idle)
+                        if (player.currentState == Player.CurrentState.Normal)
                         {
                             player.currentState = Player.CurrentState.Hit;
                             player.invincibleTimer = 1000;
@@ -842,7 +846,7 @@ namespace Intelligence
                                     sound.PlaySfx("bite");
                                 }
 
-                                if (player.currentState == Player.CurrentState.Idle)
+                                if (player.currentState == Player.CurrentState.Normal)
                                 {
                                     player.currentState = Player.CurrentState.Hit;
                                     player.invincibleTimer = 1000;
@@ -905,7 +909,7 @@ namespace Intelligence
                                             OnPlayerKilled(ref player);
                                         }
                                     }
-                                    if (player.currentState == Player.CurrentState.Idle)
+                                    if (player.currentState == Player.CurrentState.Normal)
                                     {
                                         player.currentState = Player.CurrentState.Hit;
                                         player.invincibleTimer = 1000;
@@ -1095,7 +1099,7 @@ namespace Intelligence
                 else
                 {
                     // Dynamic
-                    spriteBatch.Draw(layers[1], Vector2.Zero, new Color(255, 255, 255, phase));
+                    spriteBatch.Draw(layers[1], Vector2.Zero, new Color(255, 255, 255, (int)phase));
                 }
             }
             // Draw the tiles in the middle
@@ -1451,7 +1455,7 @@ namespace Intelligence
                                     if (pos.X > camera.pos.X - 400 && pos.X < camera.pos.X + 800 && pos.Y > camera.pos.Y - 300 && pos.Y < camera.pos.Y + 600)
                                     {
                                         spriteBatch.Draw(texture, pos - camera.pos, new Color(255, 255, 255, 255));
-                                        spriteBatch.Draw(glow, pos - camera.pos, new Color(255, 255, 255, this.glow));
+                                        spriteBatch.Draw(glow, pos - camera.pos, new Color(255, 255, 255, (int)this.glow));
                                     }
                                 }
                             }
@@ -1469,7 +1473,7 @@ namespace Intelligence
                                 if (pos.X > camera.pos.X - 400 && pos.X < camera.pos.X + 800 && pos.Y > camera.pos.Y - 300 && pos.Y < camera.pos.Y + 600)
                                 {
                                     spriteBatch.Draw(texture, pos - camera.pos, new Color(255, 255, 255, 255));
-                                    spriteBatch.Draw(glow, pos - camera.pos, new Color(255, 255, 255, this.glow));
+                                    spriteBatch.Draw(glow, pos - camera.pos, new Color(255, 255, 255, (int)this.glow));
                                 }
                             }
                         }

@@ -10,6 +10,27 @@ using StarCrossII;
 namespace Intelligence
 {
     /// <summary>
+    /// How a tile reacts to the player, the enemies and bullets. Empty is what the enemies read
+    /// for "nothing there", the same as a Passable '.' tile.
+    /// </summary>
+    public enum TileCollision
+    {
+        Passable = 0,
+        Empty = Passable,
+        Impassable,
+        Platform,
+        TillEnemiesGone,
+        FadedIn,
+        FadedOut,
+        Hidden,
+        Illusion,
+        Temp,
+        TempOut,
+        Destruct,
+        Destructed
+    }
+
+    /// <summary>
     /// Stores the appearance and collision behavior of a tile.
     /// </summary>
     public struct Tile
