@@ -853,8 +853,8 @@ namespace Intelligence
                                 }
                             }
                             // hp is only checked while the enemy is on screen, so an off-screen
-                            // enemy at 0 hp is not marked done until it comes into view.
-                            if(e.hp == 0)
+                            // enemy at 0 hp or below is not marked done until it comes into view.
+                            if(e.hp <= 0)
                             {
                                 e.isDone = true;
                                 // rand runs from 0 to 99. Values 0 to 49 drop "C" (50%), 50 to 74

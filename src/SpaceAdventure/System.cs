@@ -65,15 +65,15 @@ namespace SpaceAdventure
                 sw.WriteLine(levelName);
                 // Load parses these two lines with int.Parse, so a fractional position written
                 // here makes Load fail.
-                sw.WriteLine(player.Position.X);
-                sw.WriteLine(player.Position.Y);
+                sw.WriteLine(player.Position.X.ToString(CultureInfo.InvariantCulture));
+                sw.WriteLine(player.Position.Y.ToString(CultureInfo.InvariantCulture));
                 sw.WriteLine(player.hp);
                 sw.WriteLine(player.maxHp);
                 sw.WriteLine(player.ep);
                 sw.WriteLine(player.maxEp);
                 sw.WriteLine(player.level);
-                sw.WriteLine(player.MaxMoveSpeed);
-                sw.WriteLine(player.MaxJumpTime);
+                sw.WriteLine(player.MaxMoveSpeed.ToString(CultureInfo.InvariantCulture));
+                sw.WriteLine(player.MaxJumpTime.ToString(CultureInfo.InvariantCulture));
                 // Each weapon field is saved as its own '#'-joined line in the same weapon order,
                 // e.g. names "Gun#Laser" then ammo "12#4"; Load matches them by index.
                 string weaponString = "";

@@ -411,7 +411,7 @@ namespace TEA
                 foreach ( Weapon w in player.weapons )
                 {
                     // Each weapon gets a 60 px band. The description lines are drawn 16 px under
-                    // the name.
+                    // the name and 16 px under each other.
                     font.Draw( batch, font.xLarge, 416, 96, "Weapons", font.color );
 
                     // A maxAmmo of 0 marks a weapon without ammo, so no count is shown.
@@ -423,7 +423,7 @@ namespace TEA
                     int currentLine = 0;
                     foreach ( string s in w.lines )
                     {
-                        font.Draw( batch, font.medium, "   " + s, new Vector2( 416, 176 + 60 * currentWeapon ) );
+                        font.Draw( batch, font.medium, "   " + s, new Vector2( 416, 176 + 60 * currentWeapon + 16 * currentLine ) );
                         currentLine++;
                     }
                     currentWeapon++;
