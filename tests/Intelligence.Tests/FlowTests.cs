@@ -48,7 +48,7 @@ namespace Intelligence.Tests
             if (State == Main.CurrentState.Explore)
                 f.Step(ms / 16);
             else
-                f.Call("Update", new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(ms)));
+                f.Wait(ms);
         }
 
         /// <summary>Holds the key for one frame, then waits out the screens' input delays.</summary>

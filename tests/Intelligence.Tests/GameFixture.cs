@@ -19,9 +19,10 @@ namespace Intelligence.Tests
     {
         public readonly Main Game;
         public readonly string SaveRoot;
-        private static readonly List<Keys> keyList = (List<Keys>)typeof(Keyboard)
+        /// <summary>The keys MonoGame reports as held.</summary>
+        public static readonly List<Keys> HeldKeys = (List<Keys>)typeof(Keyboard)
             .GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        private readonly GameTime time = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
+        public static readonly GameTime Frame = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
 
         public GameFixture()
         {
@@ -55,17 +56,30 @@ namespace Intelligence.Tests
             throw new MissingMethodException(method);
         }
 
-        /// <summary>Runs frames with the given keys held.</summary>
-        public void Step(int frames, params Keys[] keys)
+        /// <summary>Runs frames (Update, and Draw when asked: it is slow under Xvfb) with the
+        /// given keys held.</summary>
+        public void Run(int frames, bool draw, params Keys[] keys)
         {
-            keyList.Clear();
-            keyList.AddRange(keys);
+            HeldKeys.Clear();
+            HeldKeys.AddRange(keys);
             for (int i = 0; i < frames; i++)
             {
-                Call("Update", time);
-                Call("Draw", time);
+                Call("Update", Frame);
+                if (draw)
+                    Call("Draw", Frame);
             }
-            keyList.Clear();
+            HeldKeys.Clear();
+        }
+
+        public void Run(int frames, params Keys[] keys) => Run(frames, false, keys);
+
+        /// <summary>Drawn frames.</summary>
+        public void Step(int frames, params Keys[] keys) => Run(frames, true, keys);
+
+        /// <summary>One Update of that many ms (under 1000): screens count time, not frames.</summary>
+        public void Wait(int ms)
+        {
+            Call("Update", new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(ms)));
         }
 
         /// <summary>Holds a key for one frame, then lets it go for long enough to pass the

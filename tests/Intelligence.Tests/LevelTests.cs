@@ -21,9 +21,6 @@ namespace Intelligence.Tests
     public class LevelTests
     {
         private readonly GameFixture f;
-        private static readonly List<Keys> keyList = (List<Keys>)typeof(Keyboard)
-            .GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        private static readonly GameTime frame = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
 
         public LevelTests(GameFixture fixture)
         {
@@ -50,22 +47,6 @@ namespace Intelligence.Tests
             return level;
         }
 
-        /// <summary>Runs Main's frames with the keys held; drawn frames refresh bullet hit boxes.</summary>
-        private void Run(int frames, bool draw, params Keys[] keys)
-        {
-            keyList.Clear();
-            keyList.AddRange(keys);
-            for (int i = 0; i < frames; i++)
-            {
-                f.Call("Update", frame);
-                if (draw)
-                    f.Call("Draw", frame);
-            }
-            keyList.Clear();
-        }
-
-        private void Run(int frames, params Keys[] keys) => Run(frames, false, keys);
-
         private Achievement Medal(string name) =>
             f.Get<List<Achievement>>("achievements").First(a => a.handle == name);
 
@@ -77,17 +58,17 @@ namespace Intelligence.Tests
                   "#....#",
                   "#X...#",
                   "######");
-            Run(1);
+            f.Run(1);
             Assert.Equal(new Vector2(96, 256), P.Position);
             Assert.True(P.IsOnGround);
 
-            Run(15, Keys.D);
-            Run(10);
+            f.Run(15, Keys.D);
+            f.Run(10);
             float right = P.Position.X;
             Assert.True(right > 140, "D runs right: " + right);
             Assert.Equal(P.Position - new Vector2(400, 400), f.Get<Camera>("camera").pos);
-            Run(5, Keys.A);
-            Run(10);
+            f.Run(5, Keys.A);
+            f.Run(10);
             Assert.True(P.Position.X < right, "A runs left");
 
             float TopOfJump(int held)
@@ -95,7 +76,7 @@ namespace Intelligence.Tests
                 float top = P.Position.Y;
                 for (int i = 0; i < 60; i++)
                 {
-                    Run(1, i < held ? new[] { Keys.W } : new Keys[0]);
+                    f.Run(1, i < held ? new[] { Keys.W } : new Keys[0]);
                     top = Math.Min(top, P.Position.Y);
                 }
                 Assert.Equal(256, P.Position.Y);
@@ -124,8 +105,8 @@ namespace Intelligence.Tests
                       "####" + kind.Key + "#",
                       "#....#",
                       "######");
-                Run(80, Keys.D);
-                Run(20);
+                f.Run(80, Keys.D);
+                f.Run(20);
                 Vector2 p = P.Position;
                 string got = p.X < 192 && p.Y == 128 ? "blocked" : p.X > 256 && p.Y == 192 ? "carried"
                     : p.X > 256 && p.Y == 320 ? "dropped" : "at " + p;
@@ -141,17 +122,17 @@ namespace Intelligence.Tests
                                 "#$..#",
                                 "#...#",
                                 "#####");
-            Run(240);
+            f.Run(240);
             Assert.Equal(TileCollision.Temp, level.tiles[1, 2].Collision);
             Assert.Equal(128, P.Position.Y);
 
-            Run(40);
+            f.Run(40);
             Assert.Equal(TileCollision.TempOut, level.tiles[1, 2].Collision);
             Assert.Equal(256, P.Position.Y);
 
-            Run(190);
+            f.Run(190);
             Assert.Equal(TileCollision.TempOut, level.tiles[1, 2].Collision);
-            Run(40);
+            f.Run(40);
             Assert.Equal(TileCollision.Temp, level.tiles[1, 2].Collision);
         }
 
@@ -163,21 +144,21 @@ namespace Intelligence.Tests
                                 "#?..#",
                                 "#...#",
                                 "#####");
-            Run(1);
+            f.Run(1);
             Assert.Equal(128, P.Position.Y); // FadedIn held him, then faded out
             Assert.Equal(TileCollision.FadedOut, level.tiles[1, 2].Collision);
-            Run(40);
+            f.Run(40);
             Assert.Equal(256, P.Position.Y);
-            Run(109);
+            f.Run(109);
             Assert.Equal(TileCollision.FadedOut, level.tiles[1, 2].Collision);
-            Run(10);
+            f.Run(10);
             Assert.Equal(TileCollision.FadedIn, level.tiles[1, 2].Collision);
 
             // FadedIn is solid from below: the jump ends at the tile's bottom edge (192).
             float top = 256;
             for (int i = 0; i < 30; i++)
             {
-                Run(1, Keys.W);
+                f.Run(1, Keys.W);
                 top = Math.Min(top, P.Position.Y);
             }
             Assert.Equal(192 + 51, top);
@@ -195,7 +176,7 @@ namespace Intelligence.Tests
             float min = husk.Position.X, max = min;
             for (int i = 0; i < 360; i++)
             {
-                Run(1);
+                f.Run(1);
                 min = Math.Min(min, husk.Position.X);
                 max = Math.Max(max, husk.Position.X);
             }
@@ -211,15 +192,15 @@ namespace Intelligence.Tests
                   "#X%..#",
                   "######");
             for (int i = 0; i < 60 && P.hp == 75; i++)
-                Run(1, Keys.D);
+                f.Run(1, Keys.D);
             Assert.Equal(74, P.hp);
             Assert.Equal(Player.CurrentState.Hit, P.currentState);
             Assert.Equal(1000, P.invincibleTimer);
-            Run(1);
+            f.Run(1);
             Assert.Equal(50, P.flashColor.A);
-            Run(55);
+            f.Run(55);
             Assert.Equal(74, P.hp); // still on the spikes, but invincible
-            Run(15);
+            f.Run(15);
             Assert.Equal(73, P.hp);
 
             // Contact: the Husk's baseAttack 5 minus suit level 3.
@@ -228,7 +209,7 @@ namespace Intelligence.Tests
                   "######");
             P.level = 3;
             for (int i = 0; i < 120 && P.hp == 75; i++)
-                Run(1);
+                f.Run(1);
             Assert.Equal(73, P.hp);
             Assert.Equal(Player.CurrentState.Hit, P.currentState);
             Assert.Equal(1000, P.invincibleTimer);
@@ -241,7 +222,7 @@ namespace Intelligence.Tests
                   "#X..#",
                   "#.###");
             for (int i = 0; i < 60 && Main.currentState == Main.CurrentState.Explore; i++)
-                Run(1);
+                f.Run(1);
             Assert.Equal(Main.CurrentState.GameOver, Main.currentState);
             Assert.False(P.IsAlive);
 
@@ -250,7 +231,7 @@ namespace Intelligence.Tests
                   "#####");
             P.hp = 1;
             for (int i = 0; i < 60 && Main.currentState == Main.CurrentState.Explore; i++)
-                Run(1, Keys.D);
+                f.Run(1, Keys.D);
             Assert.Equal(Main.CurrentState.GameOver, Main.currentState);
             Assert.Equal(0, P.hp);
             Assert.False(P.IsAlive);
@@ -265,14 +246,14 @@ namespace Intelligence.Tests
                                 "#########");
             Enemy pup = level.enemies[0];
             IList drops = (IList)typeof(Level).GetField("drops", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(level);
-            Run(5);
+            f.Run(5);
             Assert.Equal(3, pup.hp);
 
             level.generators[0].isOn = true;
-            Run(1);
+            f.Run(1);
             Assert.Equal(1, pup.hp);
             Assert.Equal(TileCollision.TillEnemiesGone, level.tiles[6, 1].Collision);
-            Run(1);
+            f.Run(1);
             Assert.Equal(-1, pup.hp);
             Assert.True(pup.isDone);
             Assert.Single(drops);
@@ -287,29 +268,29 @@ namespace Intelligence.Tests
                                 "#XV*#..#",
                                 "########");
             Weapon beam = P.weapons[0];
-            Run(16); // the first reload
-            Run(8, true, Keys.Space);
+            f.Run(16); // the first reload
+            f.Run(8, true, Keys.Space);
             Assert.Equal(74, P.ep); // one shot: the reload holds the second
             Assert.Equal(TileCollision.Destructed, level.tiles[3, 1].Collision);
             Assert.Empty(beam.bullets);
 
             P.ep = 0;
-            Run(20, Keys.Space);
+            f.Run(20, Keys.Space);
             Assert.Empty(beam.bullets); // no energy, no shot
 
             P.ep = 75;
-            Run(9, true, Keys.Space);
+            f.Run(9, true, Keys.Space);
             Assert.Single(beam.bullets); // in the broken crate's column, flying on
-            Run(6, true);
+            f.Run(6, true);
             Assert.Empty(beam.bullets); // stopped by the wall long before its 800 ms
             Assert.Equal(TileCollision.Impassable, level.tiles[4, 1].Collision);
 
-            Run(40, Keys.D);
+            f.Run(40, Keys.D);
             Assert.True(P.Position.X > 220, "walks into the broken crate's column");
 
             P.ep = 50;
             level.generators[0].isOn = true;
-            Run(5);
+            f.Run(5);
             Assert.Equal(55, P.ep);
         }
 
@@ -319,29 +300,29 @@ namespace Intelligence.Tests
             Build("########",
                   "#XZ....#",
                   "########");
-            Run(12, Keys.D);
-            Run(5);
+            f.Run(12, Keys.D);
+            f.Run(5);
             Assert.Equal("Sonic Shotgun", P.weapons[1].name);
-            Run(1, true); // the HUD finds no icon, so Main reloads the weapons' textures
+            f.Run(1, true); // the HUD finds no icon, so Main reloads the weapons' textures
 
-            Run(1, Keys.RightControl);
-            Run(20, Keys.RightControl); // held: the new weapon's 500 ms wait stops more switching
+            f.Run(1, Keys.RightControl);
+            f.Run(20, Keys.RightControl); // held: the new weapon's 500 ms wait stops more switching
             Assert.Equal(1, P.selectedWeapon);
             Weapon shotgun = P.weapons[1];
-            Run(15);
-            Run(1, Keys.Space);
+            f.Run(15);
+            f.Run(1, Keys.Space);
             Assert.Equal(3, shotgun.bullets.Count);
             Assert.Equal(29, shotgun.ammo);
             Assert.Equal(73, P.ep);
 
             f.Get<SpaceAdventure.System>("system").variables[6] = 1;
-            Run(40);
-            Run(1, Keys.Space);
+            f.Run(40);
+            f.Run(1, Keys.Space);
             Assert.Equal(3, shotgun.bullets.Count);
             Assert.Equal(29, shotgun.ammo);
 
-            Run(40);
-            Run(1, Keys.RightControl);
+            f.Run(40);
+            f.Run(1, Keys.RightControl);
             Assert.Equal(0, P.selectedWeapon);
         }
 
@@ -358,9 +339,9 @@ namespace Intelligence.Tests
             int[] before = kills.Select(k => Medal(k).variable).ToArray();
             Enemy husk = level.enemies[0], clyde = level.npcs[0];
 
-            Run(38); // the shotgun's reload
-            Run(1, true, Keys.Space);
-            Run(20, true);
+            f.Run(38); // the shotgun's reload
+            f.Run(1, true, Keys.Space);
+            f.Run(20, true);
 
             Assert.Equal(10, clyde.hp);
             Assert.Equal(0, husk.hp);
@@ -383,11 +364,11 @@ namespace Intelligence.Tests
             P.hp = 10;
             P.ep = 10;
 
-            Run(30, Keys.D); // over the battery and the fuse: 10, 20 or 30 each
+            f.Run(30, Keys.D); // over the battery and the fuse: 10, 20 or 30 each
             Assert.Contains(P.hp, new[] { 20, 30, 40 });
             Assert.Contains(P.ep, new[] { 20, 30, 40 });
 
-            Run(200, Keys.D);
+            f.Run(200, Keys.D);
             Assert.Equal(5, system.money);
             Assert.Equal(1, system.credits);
             Assert.Equal(250 + 32, P.MaxMoveSpeed);

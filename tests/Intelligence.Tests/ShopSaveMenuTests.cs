@@ -29,8 +29,8 @@ public class ShopSaveMenuTests : PlayTests
     {
         foreach (Keys key in keys)
         {
-            Run(1, key);
-            Run(20);
+            f.Run(1, key);
+            f.Run(20);
         }
     }
 
@@ -41,13 +41,13 @@ public class ShopSaveMenuTests : PlayTests
     {
         Shop.CurrentState offer = Shop.currentState;
         for (int i = 0; i < 40 && Shop.currentState == offer; i++)
-            Run(1, key);
+            f.Run(1, key);
     }
 
     /// <summary>Draws a frame and counts the pixels in the font's colour inside r.</summary>
     private int Ink(Rectangle r)
     {
-        f.Call("Draw", frame);
+        f.Call("Draw", GameFixture.Frame);
         Color[] shown = new Color[800 * 600];
         f.Game.GraphicsDevice.GetBackBufferData(shown);
         return Enumerable.Range(r.Top, r.Height).Sum(y => Enumerable.Range(r.Left, r.Width)
@@ -65,7 +65,7 @@ public class ShopSaveMenuTests : PlayTests
         Answer();
         Assert.Equal(Shop.CurrentState.Exit, Shop.currentState);
         Assert.Equal((P.maxHp, 0), (P.hp, Sys.money));
-        Run(70);
+        f.Run(70);
 
         Use(L.ammoVendors[0]);
         Assert.Equal(Main.CurrentState.Explore, State); // the Beam uses no ammo
@@ -81,7 +81,7 @@ public class ShopSaveMenuTests : PlayTests
         Assert.Equal(Shop.CurrentState.Ammo, Shop.currentState);
         Answer();
         Assert.Equal((gun.maxAmmo, 0), (gun.ammo, Sys.money));
-        Run(70);
+        f.Run(70);
 
         Sys.credits = 25; // 10 bolts at suit level 1, then 15
         Medal("Professional").variable = Medal("Military Grade").variable = 0;
@@ -91,7 +91,7 @@ public class ShopSaveMenuTests : PlayTests
             Assert.Equal(Shop.CurrentState.Armor, Shop.currentState);
             Answer();
             Assert.Equal(level, P.level);
-            Run(70);
+            f.Run(70);
         }
         Assert.Equal((0, 2, 2, 2), (Sys.credits, Sys.variables[2], Medal("Professional").variable, Medal("Military Grade").variable));
     }
@@ -107,16 +107,16 @@ public class ShopSaveMenuTests : PlayTests
         Assert.Equal(Shop.CurrentState.Error, Shop.currentState); // "Insufficient Funds!"
         Assert.Contains("cancel", Sfx);
         Assert.Equal((P.maxHp - 10, 1), (P.hp, Sys.money));
-        Run(60);
+        f.Run(60);
         Assert.Equal(Main.CurrentState.Shop, State);
-        Run(5);
+        f.Run(5);
         Assert.Equal(Main.CurrentState.Explore, State);
 
         Sys.credits = 10;
         Use(L.armorVendors[0]);
         Answer(Keys.Back);
         Assert.Equal(Shop.CurrentState.Exit, Shop.currentState);
-        Run(65);
+        f.Run(65);
         Assert.Equal(Main.CurrentState.Explore, State);
         Assert.Equal((1, 10), (P.level, Sys.credits));
     }
@@ -140,7 +140,7 @@ public class ShopSaveMenuTests : PlayTests
             Menu.playerColor = new Color(10, 20, 30);
             Main.screenSize = new Rectangle(30, 28, 740, 545);
             Tap(Keys.Down);
-            Run(1, Keys.Enter);
+            f.Run(1, Keys.Enter);
             var slot = Sys.saveFiles[1];
             Assert.Equal(("Century Station - Docks", Menu.hours_played, Menu.seconds_played),
                 (slot.levelName, slot.hoursSaved, slot.secondsSaved));
@@ -182,7 +182,7 @@ public class ShopSaveMenuTests : PlayTests
         try
         {
             L.scene = new Scene("Start");
-            Run(1, Keys.M);
+            f.Run(1, Keys.M);
             Assert.Equal(Main.CurrentState.Explore, State);
             L.scene = new Scene();
             Tap(Keys.M, Keys.Enter);
@@ -226,7 +226,7 @@ public class ShopSaveMenuTests : PlayTests
             typeof(Game).GetField("_suppressDraw", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(f.Game, false);
             Tap(Keys.Back, Keys.Down, Keys.Down, Keys.Down, Keys.Down, Keys.Enter);
             Assert.Equal(Menu.MenuState.Exit, Menu.current_state); // Title asks too
-            Run(1, Keys.Enter);
+            f.Run(1, Keys.Enter);
             Assert.Equal(Main.CurrentState.Start, State);
             Assert.NotSame(player, P);
             Assert.Equal("Forgotten Land", f.Get<Sound>("sound").bgm.Name);
@@ -252,28 +252,28 @@ public class ShopSaveMenuTests : PlayTests
             FieldInfo banner = typeof(AchievementHandler).GetField("counter", BindingFlags.NonPublic | BindingFlags.Instance);
             Counter Banner() => (Counter)banner.GetValue(f.Game.achievementHandler);
             medal.variable = medal.variableGoal - 1;
-            Run(1);
+            f.Run(1);
             Assert.False(medal.isUnlocked);
             medal.variable = medal.variableGoal;
-            Run(1);
+            f.Run(1);
             Assert.True(medal.isUnlocked);
             Assert.Contains("laser2", Sfx);
             Assert.Equal(("Military Grade Unlocked!", medal.tex), (Banner().value, Banner().tex));
-            Run(185);
+            f.Run(185);
             Assert.NotNull(Banner());
-            Run(3);
+            f.Run(3);
             Assert.Null(Banner());
 
             Use(L.saves[0]);
-            Run(1, Keys.Enter);
+            f.Run(1, Keys.Enter);
             Assert.Equal(new[] { "True", "" + medal.variableGoal }, File.ReadAllLines(Path.Combine(dir, "Military Grade.tea")));
 
             f.Call("LoadAchievements"); // forgotten, as after a restart
             f.Reset();
             f.Step(1, Keys.Escape);
             f.Step(1, Keys.Space);
-            Wait(350);
-            Run(1, Keys.Enter);
+            f.Wait(350);
+            f.Run(1, Keys.Enter);
             Assert.Equal(Main.CurrentState.StoryBoard, State); // a new game
             Assert.Equal((true, medal.variableGoal), (Medal("Military Grade").isUnlocked, Medal("Military Grade").variable));
         }

@@ -22,10 +22,6 @@ namespace Intelligence.Tests;
 public abstract class PlayTests
 {
     protected readonly GameFixture f;
-    private static readonly List<Keys> keyList = (List<Keys>)typeof(Keyboard)
-        .GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-    private static readonly MethodInfo update = typeof(Main).GetMethod("Update", BindingFlags.NonPublic | BindingFlags.Instance);
-    protected static readonly GameTime frame = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
 
     protected PlayTests(GameFixture fixture)
     {
@@ -40,18 +36,6 @@ public abstract class PlayTests
     protected IEnumerable<string> Sfx => f.Get<Sound>("sound").sfx.Select(c => c.Name);
     protected Achievement Medal(string name) => f.Game.achievements.First(a => a.handle == name);
 
-    protected void Run(int frames, params Keys[] keys)
-    {
-        keyList.Clear();
-        keyList.AddRange(keys);
-        for (int i = 0; i < frames; i++)
-            update.Invoke(f.Game, new object[] { frame });
-        keyList.Clear();
-    }
-
-    /// <summary>One Update of that many ms: menus and story boards count time, not frames.</summary>
-    protected void Wait(int ms) => update.Invoke(f.Game, new object[] { new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(ms)) });
-
     /// <summary>A fresh game with its storage device and no saved map data, playing the Docks
     /// without enemies.</summary>
     protected void Fresh()
@@ -64,22 +48,22 @@ public abstract class PlayTests
         Main.currentState = Main.CurrentState.Explore;
         Main.menuDelay = 0;
         L.enemies.Clear();
-        Run(1); // the player comes alive at the entry
+        f.Run(1); // the player comes alive at the entry
     }
 
     /// <summary>Lands on the floor of the object's tile and presses P.</summary>
     protected void Use(Point p, bool inputOnly = false)
     {
         P.Position = new Vector2(p.X, p.Y + 16);
-        Run(10);
+        f.Run(10);
         Assert.True(P.IsOnGround);
         if (!inputOnly)
-            Run(1, Keys.P);
+            f.Run(1, Keys.P);
         else
         {
-            keyList.Add(Keys.P);
+            GameFixture.HeldKeys.Add(Keys.P);
             f.Call("HandleInput");
-            keyList.Clear();
+            GameFixture.HeldKeys.Clear();
         }
     }
 }
@@ -109,9 +93,9 @@ public class StoryTests : PlayTests
         s.choice = choice;
         for (int i = 0; i < 40 && !s.end; i++)
         {
-            Run(1, Keys.Space);
+            f.Run(1, Keys.Space);
             if (!s.end)
-                Run(19);
+                f.Run(19);
         }
         Assert.True(s.end);
     }
@@ -122,8 +106,8 @@ public class StoryTests : PlayTests
         Assert.Equal(new StoryBoard(name).text_1, f.Get<StoryBoard>("storyBoard").text_1);
         for (int i = 0; i < 20 && State == Main.CurrentState.StoryBoard; i++)
         {
-            Wait(800);
-            Run(1, Keys.Space);
+            f.Wait(800);
+            f.Run(1, Keys.Space);
         }
         Assert.Equal(Main.CurrentState.Explore, State);
     }
@@ -133,8 +117,8 @@ public class StoryTests : PlayTests
     {
         Assert.Equal(Main.CurrentState.Transition, State);
         for (int i = 0; i < 300 && !f.Get<Transition>("afterTransition").isDone; i++)
-            Run(1);
-        f.Call("Draw", frame);
+            f.Run(1);
+        f.Call("Draw", GameFixture.Frame);
         Assert.Equal(Main.CurrentState.Explore, State);
         L.enemies.Clear();
     }
@@ -193,7 +177,7 @@ public class StoryTests : PlayTests
         Level level = L;
         Generator gen = level.generators[0];
         level.enemies.Add(new Enemy(level, new Vector2(gen.point.X + 200, gen.point.Y + 32), "Husk"));
-        f.Call("Draw", frame);
+        f.Call("Draw", GameFixture.Frame);
         Assert.Equal(255, level.darkness);
 
         Use(gen.point);
@@ -204,18 +188,18 @@ public class StoryTests : PlayTests
         Assert.Equal(1, s.progress_1);
         // A letter every 50 ms while the player's keys and the enemies wait.
         Vector2 player = P.Position, husk = level.enemies[0].Position;
-        Run(40, Keys.D);
+        f.Run(40, Keys.D);
         Assert.Equal(11, s.progress_1);
         Assert.Equal(player, P.Position);
         Assert.Equal(husk, level.enemies[0].Position);
         // Space completes the page (one letter short, typed next), then pages on.
-        Run(5, Keys.Space);
+        f.Run(5, Keys.Space);
         Assert.InRange(s.progress_1, s.text_1[0].Length - 1, s.text_1[0].Length);
         Assert.InRange(s.progress_2, s.text_2[0].Length - 1, s.text_2[0].Length);
-        Run(19);
-        Run(1, Keys.Space);
+        f.Run(19);
+        f.Run(1, Keys.Space);
         Assert.True(s.end && !s.on);
-        f.Call("Draw", frame);
+        f.Call("Draw", GameFixture.Frame);
         Assert.Equal(254, level.darkness); // every generator runs: the lights come on
 
         Use(level.terminals[0].point);
@@ -228,8 +212,8 @@ public class StoryTests : PlayTests
         Assert.True(level.npcs[0].hasSpoken);
         EndScene(level.npcScenes[0]);
         Scene spoken = level.scene;
-        Run(30);
-        Run(1, Keys.P);
+        f.Run(30);
+        f.Run(1, Keys.P);
         Assert.Same(spoken, level.scene); // once only
     }
 
