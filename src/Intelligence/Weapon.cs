@@ -144,7 +144,7 @@ namespace Intelligence
             {
                 if (bullets[i].isDone == true)
                 {
-                    bullets.RemoveAt(i);
+                    bullets.RemoveAt(i--);
                 }
             }
 

@@ -350,6 +350,24 @@ namespace Intelligence.Tests
         }
 
         [Fact]
+        public void EachShotgunPelletHitsOnlyOnce()
+        {
+            Level level = Build("##########",
+                                "#X..c....#",
+                                "##########");
+            P.weapons.Add(new Weapon("Sonic Shotgun"));
+            P.selectedWeapon = 1;
+            f.Call("LoadPlayerContent");
+            Enemy thrall = level.enemies[0];
+
+            f.Run(38); // the shotgun's reload
+            f.Run(1, true, Keys.Space);
+            f.Run(20, true);
+
+            Assert.Equal(10 - 3 * 2, thrall.hp);
+        }
+
+        [Fact]
         public void PickupsAddBoltsCreditsHpEpSpeedJumpAndWeaponsAndRaiseTheirMedals()
         {
             Level level = Build("############",
