@@ -326,22 +326,28 @@ namespace Intelligence.Tests
             Assert.Equal(0, P.selectedWeapon);
         }
 
+        /// <summary>Picks up the Sonic Shotgun, waits out its reload and fires one blast.</summary>
+        private void FireShotgunOnce()
+        {
+            P.weapons.Add(new Weapon("Sonic Shotgun"));
+            P.selectedWeapon = 1;
+            f.Call("LoadPlayerContent");
+            f.Run(38); // the shotgun's reload
+            f.Run(1, true, Keys.Space);
+            f.Run(20, true);
+        }
+
         [Fact]
         public void ShotgunBlastPassesAFriendlyNpcAndKillsAnEnemyCountingTheKillMedals()
         {
             Level level = Build("##########",
                                 "#X.1.a...#",
                                 "##########");
-            P.weapons.Add(new Weapon("Sonic Shotgun"));
-            P.selectedWeapon = 1;
-            f.Call("LoadPlayerContent");
             string[] kills = { "Shade Hunter", "Monster Masher", "Evil Purged", "Galactic Savior" };
             int[] before = kills.Select(k => Medal(k).variable).ToArray();
             Enemy husk = level.enemies[0], clyde = level.npcs[0];
 
-            f.Run(38); // the shotgun's reload
-            f.Run(1, true, Keys.Space);
-            f.Run(20, true);
+            FireShotgunOnce();
 
             Assert.Equal(10, clyde.hp);
             Assert.Equal(0, husk.hp);
@@ -355,14 +361,9 @@ namespace Intelligence.Tests
             Level level = Build("##########",
                                 "#X..c....#",
                                 "##########");
-            P.weapons.Add(new Weapon("Sonic Shotgun"));
-            P.selectedWeapon = 1;
-            f.Call("LoadPlayerContent");
             Enemy thrall = level.enemies[0];
 
-            f.Run(38); // the shotgun's reload
-            f.Run(1, true, Keys.Space);
-            f.Run(20, true);
+            FireShotgunOnce();
 
             Assert.Equal(10 - 3 * 2, thrall.hp);
         }
