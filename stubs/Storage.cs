@@ -10,7 +10,7 @@ namespace Microsoft.Xna.Framework.Storage
     {
         /// <summary>The folder that holds every container. Tests point it elsewhere.</summary>
         public static string StorageRoot = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SavedGames");
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "SavedGames");
 
         private readonly string root;
 
