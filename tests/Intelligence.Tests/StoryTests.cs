@@ -238,22 +238,22 @@ public class StoryTests : PlayTests
         docks.generators.ForEach(g => g.isOn = true);
         docks.npcs.ForEach(n => n.hasSpoken = true);
         Taken(docks, 0, true);
-        int locked = docks.exits.IndexOf(docks.lockedExits[0]);
+        int self = docks.exits.IndexOf(docks.lowPowerExits[0]); // to another door of the Docks
         Animation celebrate = P.celebrateAnimation;
-        Use(docks.exits[locked], inputOnly: true); // the rest of the frame would replace the animation
+        Use(docks.exits[self], inputOnly: true); // the rest of the frame would replace the animation
         Assert.Same(celebrate, P.sprite.Animation);
         Assert.Contains("decision", Sfx);
-        AssertAt(docks.mapPaths[locked], int.Parse(docks.mapLocations[locked]));
+        AssertAt(docks.name, int.Parse(docks.mapLocations[self]));
         EndFade();
-
-        Level next = L;
-        int back = Array.IndexOf(next.mapPaths, docks.name);
-        Use(next.exits[back]);
-        EndFade();
-        AssertAt(docks.name, int.Parse(next.mapLocations[back]));
+        Assert.NotSame(docks, L);
         Assert.True(L.generators.All(g => g.isOn) && L.terminals.All(t => t.isOn) && L.npcs.All(n => n.hasSpoken));
         Assert.True(Taken(L, 0));
         Assert.False(Taken(L, 1));
+
+        int locked = docks.exits.IndexOf(docks.lockedExits[0]);
+        Use(L.exits[locked]);
+        EndFade();
+        AssertAt(docks.mapPaths[locked], int.Parse(docks.mapLocations[locked]));
     }
 
     [Fact]
