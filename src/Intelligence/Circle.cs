@@ -22,8 +22,8 @@ namespace Intelligence
             Vector2 direction = Center - v;
             float distanceSquared = direction.LengthSquared();
 
-            // Zero distance means the centre is inside the rectangle, and that counts as no hit.
-            return ((distanceSquared > 0) && (distanceSquared < Radius * Radius));
+            // Zero distance means the centre is inside the rectangle, which is a hit too.
+            return (distanceSquared < Radius * Radius);
         }
     }
 }

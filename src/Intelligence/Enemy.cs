@@ -257,18 +257,18 @@ namespace Intelligence
 
                 if (isOnScreen && voice != "" && voice != null)
                 {
-                    // ElapsedGameTime.Milliseconds is only the milliseconds part of the TimeSpan
-                    // (0-999). A frame longer than a second loses its whole seconds here.
-                    voiceTimer -= gameTime.ElapsedGameTime.Milliseconds;
+                    voiceTimer -= (int)gameTime.ElapsedGameTime.TotalMilliseconds;
                     if (voiceTimer <= 0)
                     {
                         voiceTimer = rand.Next(15000);
                         sound.PlaySfx(voice);
                     }
+                }
 
-                    // turnTimer counts down only inside this block, that is, while the enemy is on
-                    // screen and has a voice cue.
-                    turnTimer -= gameTime.ElapsedGameTime.Milliseconds;
+                // turnTimer counts down while the enemy is on screen, with or without a voice cue.
+                if (isOnScreen)
+                {
+                    turnTimer -= (int)gameTime.ElapsedGameTime.TotalMilliseconds;
                     if (turnTimer <= 0)
                     {
                         // Clamped to exactly 0 because the chase checks test turnTimer == 0, not
@@ -687,14 +687,18 @@ namespace Intelligence
                             if (b.collision.Intersects(BoundingRectangle))
                             {
                                 hp -= w.attack;
-                                // hp is clamped at 0. The kill counters are bumped on every hit
-                                // that leaves hp at or below 0. This block does not set isDone.
+                                // hp is clamped at 0. The kill counters are bumped once, by the
+                                // hit that takes hp from above 0 to 0 or below; later hits of the
+                                // dead enemy count nothing. This block does not set isDone.
                                 if (hp <= 0) { 
+                                    if (hp + w.attack > 0)
+                                    {
+                                        achievementHandler.GetAchievement("Shade Hunter", achievements).variable++;
+                                        achievementHandler.GetAchievement("Monster Masher", achievements).variable++;
+                                        achievementHandler.GetAchievement("Evil Purged", achievements).variable++;
+                                        achievementHandler.GetAchievement("Galactic Savior", achievements).variable++;
+                                    }
                                     hp = 0;
-                                    achievementHandler.GetAchievement("Shade Hunter", achievements).variable++;
-                                    achievementHandler.GetAchievement("Monster Masher", achievements).variable++;
-                                    achievementHandler.GetAchievement("Evil Purged", achievements).variable++;
-                                    achievementHandler.GetAchievement("Galactic Savior", achievements).variable++;
                                 }
                                 blood.Explode(Position, rand);
                                 // Marks the bullet as finished and starts its explosion at the

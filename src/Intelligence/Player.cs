@@ -405,12 +405,14 @@ namespace Intelligence
                             if (weapons[selectedWeapon].maxAmmo == 0)
                             {
                                 weapons[selectedWeapon].Fire(Position, weaponDirection, sound);
+                                ep -= weapons[selectedWeapon].energy;
                             }
                             if (weapons[selectedWeapon].maxAmmo > 0)
                             {
                                 if (weapons[selectedWeapon].ammo > 0)
                                 {
                                     weapons[selectedWeapon].Fire(Position, weaponDirection, sound);
+                                    ep -= weapons[selectedWeapon].energy;
 
                                     // Ammo is only consumed while system.variables[6] is zero.
                                     // Otherwise an ammo weapon fires without using ammo.
@@ -420,8 +422,6 @@ namespace Intelligence
                                     }
                                 }
                             }
-
-                            ep -= weapons[selectedWeapon].energy;
                         }
                     }
                 }

@@ -157,7 +157,7 @@ namespace Intelligence
             {
                 if (explosions[i].isDone)
                 {
-                    explosions.RemoveAt(i);
+                    explosions.RemoveAt(i--);
                 }
             }
         }

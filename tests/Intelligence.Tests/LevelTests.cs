@@ -183,6 +183,21 @@ namespace Intelligence.Tests
             Assert.InRange(min, 192 - 11, 192 + 64 - 11); // leading edge stopped in front of the wall
             Assert.InRange(max, 448 - 11 - 64, 448 - 11 + 1);  // and before the missing floor
             Assert.True(husk.Position.X < max, "turned back at the ledge");
+
+            // One with no voice cue, added as Main adds its own, turns at the wall and a second
+            // later chases the player behind it again instead of walking on to the far wall.
+            level = Build("##########",
+                          "#X#......#",
+                          "##########");
+            Enemy mute = new Enemy(level, new Vector2(4 * 64 + 32, 128), "Enemies/Husk", null);
+            level.enemies.Add(mute);
+            max = 0;
+            for (int i = 0; i < 300; i++)
+            {
+                f.Run(1);
+                max = Math.Max(max, mute.Position.X);
+            }
+            Assert.InRange(max, 300, 400);
         }
 
         [Fact]
@@ -315,6 +330,12 @@ namespace Intelligence.Tests
             Assert.Equal(29, shotgun.ammo);
             Assert.Equal(73, P.ep);
 
+            shotgun.ammo = 0;
+            f.Run(40, Keys.Space);
+            Assert.Empty(shotgun.bullets); // no ammo, no shot, and no energy spent
+            Assert.Equal(73, P.ep);
+            shotgun.ammo = 29;
+
             f.Get<SpaceAdventure.System>("system").variables[6] = 1;
             f.Run(40);
             f.Run(1, Keys.Space);
@@ -346,6 +367,7 @@ namespace Intelligence.Tests
             string[] kills = { "Shade Hunter", "Monster Masher", "Evil Purged", "Galactic Savior" };
             int[] before = kills.Select(k => Medal(k).variable).ToArray();
             Enemy husk = level.enemies[0], clyde = level.npcs[0];
+            husk.hp = 4; // wounded: the second pellet kills, the third hits the dead husk
 
             FireShotgunOnce();
 
@@ -375,13 +397,15 @@ namespace Intelligence.Tests
                                 "#Xhe.GMJZHE#",
                                 "############");
             typeof(Level).GetMethod("LoadDropTile", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(level, new object[] { "C", 4, 1 }); // a credit card, as a dying enemy drops
+                .Invoke(level, new object[] { "C", 1, 1 }); // a credit card dropped onto the player
             string[] medals = { "Speedy Shoes", "Rocket Boots", "Scavenger", "Recycler", "The Classic" };
             foreach (string m in medals)
                 Medal(m).variable = 0;
             var system = f.Get<SpaceAdventure.System>("system");
             P.hp = 10;
             P.ep = 10;
+            f.Run(2); // he comes alive, then picks up
+            Assert.Equal(5, system.money); // picked up where it lies, inside his box
 
             f.Run(30, Keys.D); // over the battery and the fuse: 10, 20 or 30 each
             Assert.Contains(P.hp, new[] { 20, 30, 40 });
