@@ -218,6 +218,12 @@ namespace Intelligence
        {
          system      = new SpaceAdventure.System();
          menu        = new Menu("Sprites/Menu");
+         // A reset replaces the render target and sprite batch, so the old ones are released.
+         if (target != null)
+         {
+           target.Dispose();
+           batch.Dispose();
+         }
          target      = new RenderTarget2D(graphics.GraphicsDevice, BackBufferWidth, BackBufferHeight);
          gameOver    = Content.Load<Texture2D>("Backgrounds/GameOver");
          gameWon     = Content.Load<Texture2D>("Backgrounds/Victory");
@@ -389,6 +395,8 @@ namespace Intelligence
                  if (menu.pos[0].Y == 4f)
                  {
                    LoadContent();
+                   // Start replaces the logo that LoadContent began, so its player is let go.
+                   vPlayer.Dispose();
                    title = new Title();
                    currentState = CurrentState.Start;
                    oldState = CurrentState.Start;
@@ -868,6 +876,9 @@ namespace Intelligence
                   system.credits = 0;
                   system.money = 0;
                   LoadContent();
+                  // The ending save replaces the logo that LoadContent began, so its player is let
+                  // go.
+                  vPlayer.Dispose();
                   // The bonus for each ending is applied after the reset, so it carries into the
                   // ending save: 200 credits for Claire, 300 money for Miranda.
                   if (claire == 1)
@@ -1426,6 +1437,11 @@ namespace Intelligence
          // was current at this point.
          oldState = currentState;
          currentState = CurrentState.Transition;
+         // The previous fade's snapshot of the screen is released before a new one is taken.
+         if (transition != null)
+         {
+           transition.screen.Dispose();
+         }
          // Uses level.random, so the level must already exist. LoadNextLevel only calls this when
          // level is not null, and it runs before the old level is disposed.
          transition = new Transition(tranType, color, speed, level.random);

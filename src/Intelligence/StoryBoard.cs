@@ -54,11 +54,10 @@ namespace Intelligence
             while (!load.EndOfStream)
             {
                 texturePaths.Add(load.ReadLine());
-                text_1.Add(load.ReadLine());
-                text_2.Add(load.ReadLine());
+                text_1.Add(load.ReadLine() ?? "");
+                text_2.Add(load.ReadLine() ?? "");
                 text_3.Add(load.ReadLine());
-                // Only the last line is guarded, so a short final page leaves a null caption in
-                // the first two lists.
+                // A short final page gets empty captions where its lines are missing.
                 if (text_3[text_3.Count - 1] == null)
                 {
                     text_3[text_3.Count - 1] = "";

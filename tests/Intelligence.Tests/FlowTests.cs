@@ -8,6 +8,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Storage;
 using StarCross;
 using TEA;
@@ -193,6 +194,20 @@ namespace Intelligence.Tests
             Assert.True(Level.scene.on);
             // The story board gave back the music that played before it: the level's.
             Assert.Equal(Level.music, Music);
+
+            // A board whose last page has one caption pages to its end like any other.
+            string name = "Short " + Guid.NewGuid().ToString("N");
+            string file = Path.Combine("Data", "StoryBoards", name + ".txt");
+            File.WriteAllLines(file, new[] { "Intro", "One", "Two", "Three", "Intro", "Four" });
+            try
+            {
+                f.Call("LoadStoryBoard", name, "Station");
+                TapUntil(Keys.Space, () => State != Main.CurrentState.StoryBoard);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
 
         [Fact]
@@ -233,6 +248,10 @@ namespace Intelligence.Tests
             Assert.Equal(shown, fadeStart);
             Assert.Equal("Caverns", Level.music);
             Assert.Equal(Level.music, Music);
+
+            Texture2D snapshot = f.Get<Transition>("transition").screen;
+            EnterLevel("Century Station - Docks", 0);
+            Assert.True(snapshot.IsDisposed); // the next fade lets the last one's go
         }
 
         [Fact]
@@ -362,6 +381,7 @@ namespace Intelligence.Tests
             File.WriteAllText(Path.Combine(mapData, "Blue Scar - Hold_G.tea"), "True");
             TapUntil(Keys.Space, () => State == Main.CurrentState.Menu);
             Assert.Equal(Menu.MenuState.EndingSave, Menu.current_state);
+            Assert.Equal(MediaState.Stopped, (MediaState)f.Get<dynamic>("vPlayer").State); // the reset's logo
             Assert.Equal(1, Sys.variables[5]);
             Assert.Equal(200, Sys.credits);
             Assert.Equal(0, Sys.money);

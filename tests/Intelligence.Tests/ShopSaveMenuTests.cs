@@ -5,6 +5,7 @@ using System.Reflection;
 using AdventureRpg;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Media;
 using Microsoft.Xna.Framework.Storage;
 using StarCrossII;
 using TEA;
@@ -228,6 +229,7 @@ public class ShopSaveMenuTests : PlayTests
             Assert.Equal(Menu.MenuState.Exit, Menu.current_state); // Title asks too
             f.Run(1, Keys.Enter);
             Assert.Equal(Main.CurrentState.Start, State);
+            Assert.Equal(MediaState.Stopped, (MediaState)f.Get<dynamic>("vPlayer").State); // no logo left playing
             Assert.NotSame(player, P);
             Assert.Equal("Forgotten Land", f.Get<Sound>("sound").bgm.Name);
         }
