@@ -86,13 +86,13 @@ namespace SpaceAdventure
         public void DrawGray(SpriteBatch batch, SpriteFont font, string input, Vector2 pos, Color whatever, int cutoff)
         {
             batch.DrawString(font, input, pos + new Vector2(2, 2), new Color(0, 0, 0, 150));
-            batch.DrawString(font, input, pos, color);
+            batch.DrawString(font, input, pos, new Color(150, 150, 150));
         }
 
         public void DrawGray(SpriteBatch batch, SpriteFont font, string input, Vector2 pos, Color whatever)
         {
             batch.DrawString(font, input, pos + new Vector2(2, 2), new Color(0, 0, 0, 150));
-            batch.DrawString(font, input, pos, color);
+            batch.DrawString(font, input, pos, new Color(150, 150, 150));
         }
 
         public void DrawColor(SpriteBatch batch, SpriteFont font, string input, Vector2 pos, Color whatever)

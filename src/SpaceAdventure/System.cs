@@ -56,15 +56,14 @@ namespace SpaceAdventure
                 // Slot files are named by position, so slot 2 is "system_2.tea"; Load and
                 // LoadSaveFiles build the same name and must stay in step.
                 string filename = savegameDirectory + "system_" + (pos) + ".tea";
-                Stream stream = container.CreateFile(filename);
-                StreamWriter sw = new StreamWriter(stream);
+                // The lines are gathered first and the slot file is only overwritten once all of
+                // them are there, so a save that fails part way leaves the old one whole.
+                StringWriter sw = new StringWriter();
                 // The file is one value per line, read back by Load in exactly this order; adding,
                 // removing or reordering a line here shifts every later field in Load and in
                 // LoadSaveFiles.
                 sw.WriteLine(player.name);
                 sw.WriteLine(levelName);
-                // Load parses these two lines with int.Parse, so a fractional position written
-                // here makes Load fail.
                 sw.WriteLine(player.Position.X.ToString(CultureInfo.InvariantCulture));
                 sw.WriteLine(player.Position.Y.ToString(CultureInfo.InvariantCulture));
                 sw.WriteLine(player.hp);
@@ -128,15 +127,22 @@ namespace SpaceAdventure
                 sw.WriteLine(varString);
                 sw.Close();
 
+                Stream stream = container.CreateFile(filename);
+                StreamWriter file = new StreamWriter(stream);
+                file.Write(sw.ToString());
+                file.Close();
+
                 stream.Close();
 
                 // The container is disposed on both paths so the next open of the storage device
-                // does not find it still open.
+                // does not find it still open. A failure goes on to the caller, which leaves the
+                // save menu.
                 container.Dispose();
             }
             catch
             {
                 container.Dispose();
+                throw;
             }
         }
         /// <summary>
@@ -163,14 +169,14 @@ namespace SpaceAdventure
                 string characterName = savegameCharacterDirectory + "system_" + (pos) + ".tea";
 
                 Stream stream = container.OpenFile(characterName, FileMode.Open);
-                StreamReader sr = new StreamReader(stream);
+                using StreamReader sr = new StreamReader(stream);
 
                 player.name = sr.ReadLine();
                 // The level name goes into the slot list, not into the player.
                 saveFiles[pos].levelName = sr.ReadLine();
                 player.Position = new Vector2(
-                    int.Parse(sr.ReadLine(), CultureInfo.InvariantCulture),
-                    int.Parse(sr.ReadLine(), CultureInfo.InvariantCulture));
+                    float.Parse(sr.ReadLine(), CultureInfo.InvariantCulture),
+                    float.Parse(sr.ReadLine(), CultureInfo.InvariantCulture));
                 player.hp = int.Parse(sr.ReadLine(), CultureInfo.InvariantCulture);
                 player.maxHp = int.Parse(sr.ReadLine(), CultureInfo.InvariantCulture);
                 player.ep = int.Parse(sr.ReadLine(), CultureInfo.InvariantCulture);
@@ -253,15 +259,15 @@ namespace SpaceAdventure
                     string characterName = savegameCharacterDirectory + "system_" + pos + ".tea";
 
                     Stream stream = container.OpenFile(characterName, FileMode.Open);
-                    StreamReader sr = new StreamReader(stream);
+                    using StreamReader sr = new StreamReader(stream);
 
                     // Skips the player name; only the level, position and play time are needed for
                     // the listing.
                     sr.ReadLine();
                     saveFiles[pos].levelName = sr.ReadLine();
                     saveFiles[pos].playerPos = new Vector2(
-                        int.Parse(sr.ReadLine(), CultureInfo.InvariantCulture),
-                        int.Parse(sr.ReadLine(), CultureInfo.InvariantCulture));
+                        float.Parse(sr.ReadLine(), CultureInfo.InvariantCulture),
+                        float.Parse(sr.ReadLine(), CultureInfo.InvariantCulture));
                     // Skips the eleven lines from hp through the four weapon lines, which must
                     // match the layout Save writes before the play time.
                     sr.ReadLine();

@@ -45,14 +45,15 @@ public class ShopSaveMenuTests : PlayTests
             f.Run(1, key);
     }
 
-    /// <summary>Draws a frame and counts the pixels in the font's colour inside r.</summary>
-    private int Ink(Rectangle r)
+    /// <summary>Draws a frame and counts the pixels in the font's colour (or the given one)
+    /// inside r.</summary>
+    private int Ink(Rectangle r, Color? ink = null)
     {
         f.Call("Draw", GameFixture.Frame);
         Color[] shown = new Color[800 * 600];
         f.Game.GraphicsDevice.GetBackBufferData(shown);
         return Enumerable.Range(r.Top, r.Height).Sum(y => Enumerable.Range(r.Left, r.Width)
-            .Count(x => shown[x + 800 * y] == new Color(200, 150, 35)));
+            .Count(x => shown[x + 800 * y] == (ink ?? new Color(200, 150, 35))));
     }
 
     [Fact]
@@ -140,11 +141,12 @@ public class ShopSaveMenuTests : PlayTests
             (Sys.credits, Sys.money, Sys.variables[5], Sys.variables[99]) = (12, 345, 1, 7);
             Menu.playerColor = new Color(10, 20, 30);
             Main.screenSize = new Rectangle(30, 28, 740, 545);
+            P.Position += new Vector2(0.25f, 0); // between pixels, as running can leave him
             Tap(Keys.Down);
             f.Run(1, Keys.Enter);
             var slot = Sys.saveFiles[1];
-            Assert.Equal(("Century Station - Docks", Menu.hours_played, Menu.seconds_played),
-                (slot.levelName, slot.hoursSaved, slot.secondsSaved));
+            Assert.Equal(("Century Station - Docks", P.Position, Menu.hours_played, Menu.seconds_played),
+                (slot.levelName, slot.playerPos, slot.hoursSaved, slot.secondsSaved));
 
             var back = new SpaceAdventure.System();
             var menu = new Menu("");
@@ -167,6 +169,18 @@ public class ShopSaveMenuTests : PlayTests
             File.WriteAllText(string.Format(gen, ""), "False");
             f.Game.levelHandler.PermLoadObjectData(1, Devices, ref c);
             Assert.StartsWith("True", File.ReadAllText(string.Format(gen, "")));
+
+            // A save that fails part way (no weapon to write) leaves the slot as it was and
+            // closes the menu.
+            string file = Path.Combine(SaveDir, "system_1.tea");
+            string kept = File.ReadAllText(file);
+            var weapons = P.weapons;
+            P.weapons = new System.Collections.Generic.List<Weapon>();
+            f.Run(20);
+            f.Run(1, Keys.Enter);
+            P.weapons = weapons;
+            Assert.Equal(kept, File.ReadAllText(file));
+            Assert.Equal(Main.CurrentState.Explore, State);
         }
         finally
         {
@@ -194,13 +208,14 @@ public class ShopSaveMenuTests : PlayTests
             Tap(Keys.Back, Keys.Down, Keys.Enter);
             Tap(Times(last + 2, Keys.Down));
             Assert.Equal((Menu.MenuState.Achievements, last), (Menu.current_state, (int)Menu.pos[0].Y));
-            // The first row of that last page shows its progress: "0%", then more.
+            // The first row of that last page shows its progress in gray: "0%", then more.
             Achievement m = f.Game.achievements[last - last % 8];
             (m.variable, m.isUnlocked) = (0, false);
             Rectangle status = new Rectangle(416, 160, 80, 14);
-            int none = Ink(status);
+            Color gray = new Color(150, 150, 150);
+            int none = Ink(status, gray);
             m.variable = m.variableGoal / 2 + 1;
-            Assert.True(Ink(status) > none);
+            Assert.True(Ink(status, gray) > none);
             m.variable = 0;
 
             Point at = Main.screenSize.Location;
