@@ -289,12 +289,14 @@ namespace TEA
                             system.LoadSaveFiles( ref container, deviceManager );
                             achievementHandler.Save( deviceManager, ref container, achievements );
                             achievementHandler.Load( deviceManager, ref container, achievements );
+                            saveFailed = false;
                             timer = 250;
                         }
                         catch
                         {
                             // Any failure in the save chain leaves the menu and returns play to
                             // exploring.
+                            saveFailed = true;
                             current_state = MenuState.Hub;
                             Main.currentState = Main.CurrentState.Explore;
                             timer = 250;

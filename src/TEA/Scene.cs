@@ -188,7 +188,7 @@ namespace TEA
                 handle = filename;
                 if (File.Exists("Data/Scenes/" + filename + ".txt"))
                 {
-                    StreamReader streamReader = File.OpenText("Data/Scenes/" + filename + ".txt");
+                    using StreamReader streamReader = File.OpenText("Data/Scenes/" + filename + ".txt");
                     instant = Int32.Parse(streamReader.ReadLine());
                     event_handle_switch = Int32.Parse(streamReader.ReadLine());
 
@@ -202,14 +202,13 @@ namespace TEA
 
                         pos.Add(new Vector2(40, 400));
 
-                        header.Add(streamReader.ReadLine());
-                        text_1.Add(streamReader.ReadLine());
-                        text_2.Add(streamReader.ReadLine());
+                        header.Add(streamReader.ReadLine() ?? "");
+                        text_1.Add(streamReader.ReadLine() ?? "");
+                        text_2.Add(streamReader.ReadLine() ?? "");
                         text_3.Add(streamReader.ReadLine());
 
-                        // Only text_3 is defaulted, because a file ending early yields null from
-                        // ReadLine. A null header, text_1 or text_2 would fail later on .Length or
-                        // the header comparisons.
+                        // A file ending early yields null from ReadLine, so the missing lines of
+                        // a short last phase are defaulted to empty ones.
                         if (text_3[text_3.Count - 1] == null)
                         { text_3[text_3.Count - 1] = ""; }
                     }

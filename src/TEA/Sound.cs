@@ -60,7 +60,9 @@ namespace TEA
         }
         public void PauseMusic()
         {
-            bgm.Pause();
+            // Before any music starts, or after StopMusic, there is nothing to pause.
+            if (bgm != null)
+                bgm.Pause();
         }
         public void PlaySfx(string song_name)
         {

@@ -215,6 +215,20 @@ public class StoryTests : PlayTests
         f.Run(30);
         f.Run(1, Keys.P);
         Assert.Same(spoken, level.scene); // once only
+
+        // A scene whose last phase has one text line pages to its end like any other.
+        string name = "Short " + Guid.NewGuid().ToString("N");
+        string file = Path.Combine("Data", "Scenes", name + ".txt");
+        File.WriteAllLines(file, new[] { "0", "0", "0", "0", "Terminal", "One", "Two", "Three", "0", "0", "Terminal", "Four" });
+        try
+        {
+            level.scene = new Scene(name);
+            EndScene(name);
+        }
+        finally
+        {
+            File.Delete(file);
+        }
     }
 
     [Fact]
