@@ -64,7 +64,7 @@ namespace Intelligence
             // first drawn.
             collision = new Rectangle((int)pos.X, (int)pos.Y, tex.Width, tex.Height);
 
-            SpriteEffects effects = new SpriteEffects();
+            SpriteEffects effects = SpriteEffects.None;
             // Positive direction flips the texture; a direction of 0 keeps it unflipped too.
             if (direction > 0)
             {
@@ -75,14 +75,14 @@ namespace Intelligence
                 effects = SpriteEffects.None;
             }
 
-            batch.Draw(tex, pos - camera.pos, new Rectangle(0, 0, tex.Width, tex.Height), Color.White, 0, new Vector2(0, 0), 1f, effects, 0);
+            batch.Draw(tex, pos - camera.pos, new Rectangle(0, 0, tex.Width, tex.Height), Color.White, 0, Vector2.Zero, 1f, effects, 0);
         }
 
         public void Draw(SpriteBatch batch, Camera camera, Texture2D tex, Color color)
         {
             collision = new Rectangle((int)pos.X, (int)pos.Y, tex.Width, tex.Height);
 
-            SpriteEffects effects = new SpriteEffects();
+            SpriteEffects effects = SpriteEffects.None;
             if (direction > 0)
             {
                 effects = SpriteEffects.FlipHorizontally;
@@ -92,7 +92,7 @@ namespace Intelligence
                 effects = SpriteEffects.None;
             }
 
-            batch.Draw(tex, pos - camera.pos, new Rectangle(0, 0, tex.Width, tex.Height), color, 0, new Vector2(0, 0), 1f, effects, 0);
+            batch.Draw(tex, pos - camera.pos, new Rectangle(0, 0, tex.Width, tex.Height), color, 0, Vector2.Zero, 1f, effects, 0);
         }
     }
 }

@@ -38,7 +38,7 @@ namespace Intelligence
         public string dieVoice;
         public int voiceTimer;
         public enum Behavior { Floor, FloorDestruct, Wall, Flying, Roof, Floor_Friendly }
-        public Behavior behavior = new Behavior();
+        public Behavior behavior = Behavior.Floor;
         FaceDirection direction = FaceDirection.Left;
         public Weapon blood;
 

@@ -48,7 +48,7 @@ namespace Intelligence
 
         public void Draw(SpriteBatch batch, Camera camera, Texture2D tex)
         {
-            batch.Draw(tex, pos - camera.pos, new Color(255, 255, 255));
+            batch.Draw(tex, pos - camera.pos, Color.White);
         }
 
         public void Draw(SpriteBatch batch, Camera camera, Texture2D tex, Color color)

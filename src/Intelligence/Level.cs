@@ -218,8 +218,8 @@ namespace Intelligence
                     char tileType = lines[y][x];
                     tiles[x, y] = LoadTile(tileType, x, y);
                     // collisionBox is in world pixels and matches the rectangle GetBounds returns.
-                    tiles[x, y].collisionBox = new Rectangle(x * 64, y * 64,
-                        64, 64);
+                    tiles[x, y].collisionBox = new Rectangle(x * Tile.Width, y * Tile.Height,
+                        Tile.Width, Tile.Height);
                 }
             }
         }
@@ -468,7 +468,7 @@ namespace Intelligence
         }
         public Rectangle GetBounds(int x, int y)
         {
-            return new Rectangle(x * 64, y * 64, 64, 64);
+            return new Rectangle(x * Tile.Width, y * Tile.Height, Tile.Width, Tile.Height);
         }
         public int Width
         {
@@ -554,7 +554,7 @@ namespace Intelligence
 
                 // Falling off the bottom of the level kills the player.
                 Rectangle bounds = player.BoundingRectangle;
-                if (bounds.Top >= Height * 64)
+                if (bounds.Top >= Height * Tile.Height)
                 {
                     OnPlayerKilled(ref player);
                 }
@@ -1454,7 +1454,7 @@ namespace Intelligence
                                     Vector2 pos = new Vector2(x, y) * Tile.Size;
                                     if (pos.X > camera.pos.X - 400 && pos.X < camera.pos.X + 800 && pos.Y > camera.pos.Y - 300 && pos.Y < camera.pos.Y + 600)
                                     {
-                                        spriteBatch.Draw(texture, pos - camera.pos, new Color(255, 255, 255, 255));
+                                        spriteBatch.Draw(texture, pos - camera.pos, Color.White);
                                         spriteBatch.Draw(glow, pos - camera.pos, new Color(255, 255, 255, (int)this.glow));
                                     }
                                 }
@@ -1472,7 +1472,7 @@ namespace Intelligence
                                 }
                                 if (pos.X > camera.pos.X - 400 && pos.X < camera.pos.X + 800 && pos.Y > camera.pos.Y - 300 && pos.Y < camera.pos.Y + 600)
                                 {
-                                    spriteBatch.Draw(texture, pos - camera.pos, new Color(255, 255, 255, 255));
+                                    spriteBatch.Draw(texture, pos - camera.pos, Color.White);
                                     spriteBatch.Draw(glow, pos - camera.pos, new Color(255, 255, 255, (int)this.glow));
                                 }
                             }

@@ -834,7 +834,7 @@ namespace Intelligence
            {
              if (menuDelay == 0)
              {
-               if (keyboard.IsKeyDown(Keys.Enter) || buttons.IsButtonDown(Buttons.A))
+               if (keyboard.IsKeyDown(Keys.Enter) || buttons.IsButtonDown(ContinueButton))
                {
                  currentState = CurrentState.Start;
                  title.titlestate = Title.TitleState.Main;
@@ -1476,14 +1476,13 @@ namespace Intelligence
          // while the new level loads.
          transition.screen = bloom.sceneRenderTarget;
          
-         // The 800 * 600 size must match BackBufferWidth * BackBufferHeight and the bloom scene
-         // target; with any other size, GetData and SetData get an array of the wrong length. The
-         // copy into a new texture keeps the fade-out frame when the bloom target is drawn over
-         // next frame.
-         Color[] screenShot = new Color[800 * 600];
+         // The size must match the bloom scene target; with any other size, GetData and SetData
+         // get an array of the wrong length. The copy into a new texture keeps the fade-out frame
+         // when the bloom target is drawn over next frame.
+         Color[] screenShot = new Color[BackBufferWidth * BackBufferHeight];
          transition.screen.GetData(screenShot);
          transition.screen = new Texture2D(GraphicsDevice, BackBufferWidth, BackBufferHeight);
-         transition.screen.SetData(screenShot, 0, 800 * 600);
+         transition.screen.SetData(screenShot, 0, BackBufferWidth * BackBufferHeight);
          screenShot = null;
        }
        /// <summary>

@@ -60,7 +60,7 @@ namespace Intelligence
             timer = maxTime;
             maxTimer = maxTime;
             // Empty until set by the code that places the tile.
-            collisionBox = new Rectangle(0,0,0,0);
+            collisionBox = Rectangle.Empty;
             Texture = texture;
             Collision = collision;
             Glow = glowTex;

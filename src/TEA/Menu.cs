@@ -369,7 +369,7 @@ namespace TEA
             }
 
             #region Title
-            batch.Draw( tex, new Vector2( 0, 0 ), new Color( 255, 255, 255, 255 ) );
+            batch.Draw( tex, Vector2.Zero, Color.White );
 
             if ( current_state == MenuState.Hub || current_state == MenuState.Exit )
             {

@@ -113,7 +113,7 @@ namespace TEA
 
         public void Draw(SpriteBatch batch, Window window, Cursor cursor, SpaceAdventure.Font font)
         {
-            batch.Draw( window.menuTex, new Vector2( 0, 0 ), Color.White );
+            batch.Draw( window.menuTex, Vector2.Zero, Color.White );
 
             font.Draw( batch, font.large, "Enter your name", new Vector2( 96, 64 ) );
             // A trailing underscore marks where the next letter goes while there is room.

@@ -159,7 +159,7 @@ namespace TEA
             {
                 if (header[phase] != "MoveNpc" && header[phase] != "MovePlayer" && header[phase] != "MoveCamera")
                 {
-                    batch.Draw(window.messageTex, new Rectangle((int)pos[phase].X, (int)pos[phase].Y, 720, 160), new Color(255, 255, 255, 255));
+                    batch.Draw(window.messageTex, new Rectangle((int)pos[phase].X, (int)pos[phase].Y, 720, 160), Color.White);
 
                     if (window.faceSource.ContainsKey(header[phase]))
                     { batch.Draw(window.faceSource[header[phase]], new Rectangle((int)pos[phase].X + 16, (int)pos[phase].Y - 320, 192, 320), new Rectangle(0, 0, 192, 320), Color.White); }

@@ -153,7 +153,7 @@ namespace TEA
             #region Load
             if ( titlestate == TitleState.Load )
             {
-                batch.Draw( window.menuTex, new Vector2( 0, 0 ), Color.White );
+                batch.Draw( window.menuTex, Vector2.Zero, Color.White );
                 // The same layout as the menu's save screen: slots 96 px apart, and a slot counts
                 // as used only when hoursSaved is non-zero.
                 for ( int i = 0; i <= 4; i++ )
