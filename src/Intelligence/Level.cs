@@ -1208,7 +1208,7 @@ namespace Intelligence
                     {
                         foreach (var b in w.bullets)
                         {
-                            float distance = Vector2.Distance(new Vector2(x * fadeSize, y * fadeSize), new Vector2(b.pos.X, b.pos.Y) - camera.pos);
+                            float distance = Vector2.Distance(new Vector2(x * fadeSize, y * fadeSize), b.pos - camera.pos);
                             if (distance < fadeSize*2+10)
                             {
                                 fades[x, y] = 0;
@@ -1275,8 +1275,7 @@ namespace Intelligence
                 {
                     if (g.isOn == false)
                     {
-                        Rectangle equBox = player.EventRectangle;
-                        if (equBox.Contains(g.point))
+                        if (player.EventRectangle.Contains(g.point))
                         {
                             spriteBatch.Draw(system.buttons["Y"],
                                 new Rectangle(
@@ -1291,8 +1290,7 @@ namespace Intelligence
                 {
                     if (t.isOn == false)
                     {
-                        Rectangle equBox = player.EventRectangle;
-                        if (equBox.Contains(t.point))
+                        if (player.EventRectangle.Contains(t.point))
                         {
                             spriteBatch.Draw(system.buttons["Y"],
                                 new Rectangle(
@@ -1305,8 +1303,7 @@ namespace Intelligence
                 }
                 foreach (var e in exits)
                 {
-                    Rectangle equBox = player.EventRectangle;
-                    if (equBox.Contains(e))
+                    if (player.EventRectangle.Contains(e))
                     {
                         {
                             spriteBatch.Draw(system.buttons["Y"],
@@ -1320,8 +1317,7 @@ namespace Intelligence
                 }
                 foreach (var e in saves)
                 {
-                    Rectangle equBox = player.EventRectangle;
-                    if (equBox.Contains(e))
+                    if (player.EventRectangle.Contains(e))
                     {
                         {
                             spriteBatch.Draw(system.buttons["Y"],
@@ -1335,8 +1331,7 @@ namespace Intelligence
                 }
                 foreach (var e in healthVendors)
                 {
-                    Rectangle equBox = player.EventRectangle;
-                    if (equBox.Contains(e))
+                    if (player.EventRectangle.Contains(e))
                     {
                         {
                             // Vendor buttons sit 128 px above the point, instead of the 96 px used
@@ -1352,8 +1347,7 @@ namespace Intelligence
                 }
                 foreach (var e in ammoVendors)
                 {
-                    Rectangle equBox = player.EventRectangle;
-                    if (equBox.Contains(e))
+                    if (player.EventRectangle.Contains(e))
                     {
                         {
                             spriteBatch.Draw(system.buttons["Y"],
@@ -1367,8 +1361,7 @@ namespace Intelligence
                 }
                 foreach (var e in armorVendors)
                 {
-                    Rectangle equBox = player.EventRectangle;
-                    if (equBox.Contains(e))
+                    if (player.EventRectangle.Contains(e))
                     {
                         {
                             spriteBatch.Draw(system.buttons["Y"],
@@ -1384,10 +1377,9 @@ namespace Intelligence
                 {
                     if (!n.hasSpoken)
                     {
-                        Rectangle equBox = player.EventRectangle;
                         // Npcs test an overlap with their bounding box, where the other objects
                         // test whether a point is contained.
-                        if (equBox.Intersects(n.BoundingRectangle))
+                        if (player.EventRectangle.Intersects(n.BoundingRectangle))
                         {
                             {
                                 spriteBatch.Draw(system.buttons["Y"],

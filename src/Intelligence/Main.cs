@@ -859,11 +859,8 @@ namespace Intelligence
                   // Variables 5 and 6 record which ending has been reached. They are read before
                   // LoadContent rebuilds `system`, then written back with the ending just reached
                   // added.
-                  int claire = 0;
-                  claire = system.variables[5];
-
-                  int miranda = 0;
-                  miranda = system.variables[6];
+                  int claire = system.variables[5];
+                  int miranda = system.variables[6];
 
                   if (level.scene.handle == "Savior A")
                   {
@@ -1318,8 +1315,7 @@ namespace Intelligence
                batch.Begin(SpriteSortMode.Immediate, BlendState.NonPremultiplied);
                if (vPlayer.State != MediaState.Stopped)
                {
-                   Texture2D videoTexture = vPlayer.GetTexture();
-                   batch.Draw(videoTexture, screenSize, Color.White);
+                   batch.Draw(vPlayer.GetTexture(), screenSize, Color.White);
                }
                batch.End();
            }
@@ -1333,14 +1329,7 @@ namespace Intelligence
        
        private void DrawHud()
        {
-         // The title-safe values are computed but unused. The HUD is placed at fixed coordinates
-         // inside the 24-pixel border.
-         Rectangle titleSafeArea = GraphicsDevice.Viewport.TitleSafeArea;
-         
-         Vector2 hudLocation = new Vector2(titleSafeArea.X, titleSafeArea.Y);
-         Vector2 center = new Vector2(titleSafeArea.X + titleSafeArea.Width / 2.0f,
-           titleSafeArea.Y + titleSafeArea.Height / 2.0f);
-         
+         // The HUD is placed at fixed coordinates inside the 24-pixel border.
          batch.Draw(bitTex, new Rectangle(56, 24, 36, 36), Color.White);
          font.Draw(batch, font.small, "" + system.credits, new Vector2(96, 32));
 

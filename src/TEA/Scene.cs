@@ -221,8 +221,7 @@ namespace TEA
                     instant = 1;
                     event_handle_switch = 0;
 
-                    int posX = 64, posY = 400;
-                    pos.Add(new Vector2(posX, posY));
+                    pos.Add(new Vector2(64, 400));
 
                     header.Add("");
                     text_1.Add("");
