@@ -56,7 +56,7 @@ namespace Intelligence
         public int hpUp;
         public int maxEpUp;
         public int epUp;
-        public string weaponLoader;
+        public string weaponName;
 
         public float JumpUp;
         public float MoveUp;
@@ -138,21 +138,21 @@ namespace Intelligence
             {
                 texture = Level.Content.Load<Texture2D>("Tiles/Bullet");
                 origin = new Vector2(texture.Width / 2.0f, texture.Height / 2.0f);
-                weaponLoader = "Sonic Shotgun";
+                weaponName = "Sonic Shotgun";
                 PointValue = 0;
             }
             if (gemType == "Auto Rifle")
             {
                 texture = Level.Content.Load<Texture2D>("Tiles/Bullet2");
                 origin = new Vector2(texture.Width / 2.0f, texture.Height / 2.0f);
-                weaponLoader = "Auto Rifle";
+                weaponName = "Auto Rifle";
                 PointValue = 0;
             }
             if(gemType == "Mega Blaster")
             {
                 texture = Level.Content.Load<Texture2D>("Tiles/MegaBeam");
                 origin = new Vector2(texture.Width / 2.0f, texture.Height / 2.0f);
-                weaponLoader = "Mega Blaster";
+                weaponName = "Mega Blaster";
                 PointValue = 0;
             }
         }

@@ -678,7 +678,7 @@ namespace Intelligence
                             // player weapon are tested against tiles.
                             if (tiles[i, j].Collision != TileCollision.Passable && tiles[i, j].Collision != TileCollision.Destructed)
                             {
-                                if (!player.weapons[player.selectedWeapon].peircing)
+                                if (!player.weapons[player.selectedWeapon].piercing)
                                 {
                                     foreach (Bullet b in player.weapons[player.selectedWeapon].bullets)
                                     {
@@ -697,7 +697,7 @@ namespace Intelligence
                                 {
                                     if (enemies[k].isOnScreen)
                                     {
-                                        if (enemies[k].weapon != null && !enemies[k].weapon.peircing)
+                                        if (enemies[k].weapon != null && !enemies[k].weapon.piercing)
                                         {
                                             foreach (Bullet b in enemies[k].weapon.bullets)
                                             {
@@ -798,19 +798,19 @@ namespace Intelligence
                     {
                         if (e.isOnScreen)
                         {
-                            int counter = 0;
+                            int generatorsOn = 0;
                             foreach (var g in generators)
                             {
                                 if (g.isOn)
                                 {
-                                    counter++;
+                                    generatorsOn++;
                                 }
                             }
                             // Lights hurt enemies only when every generator is on and at least one
                             // exists. Each light within 100 px of the enemy's middle removes 1 hp
                             // per frame, so overlapping lights stack. The middle is Position, the
                             // bottom centre, lifted by half the enemy's height.
-                            if (counter >= generators.Count && generators.Count > 0)
+                            if (generatorsOn >= generators.Count && generators.Count > 0)
                             {
                                 foreach (var l in lights)
                                 {
@@ -828,12 +828,12 @@ namespace Intelligence
                                 {
                                     // Contact damage is baseAttack minus the player's level, never
                                     // below zero: baseAttack 5 at level 2 costs 3 hp.
-                                    int spawnAttack = e.baseAttack - player.level;
-                                    if (spawnAttack < 0)
+                                    int contactDamage = e.baseAttack - player.level;
+                                    if (contactDamage < 0)
                                     {
-                                        spawnAttack = 0;
+                                        contactDamage = 0;
                                     }
-                                    player.hp -= spawnAttack;
+                                    player.hp -= contactDamage;
                                     if (player.hp <= 0)
                                     {
                                         player.hp = 0;
@@ -936,7 +936,7 @@ namespace Intelligence
             AchievementHandler achievementHandler,
             List<Achievement> achievements)
         {
-            system.credits += gem.PointValue;
+            system.bolts += gem.PointValue;
             system.money += gem.MoneyValue;
             player.maxHp += gem.maxHpUp;
             // A max hp increase refills hp to the new maximum before hpUp is added, and hp is then
@@ -1018,21 +1018,21 @@ namespace Intelligence
                     system.variables[4];
                 }
             }
-            if(gem.weaponLoader != "" && gem.weaponLoader != null)
+            if(gem.weaponName != "" && gem.weaponName != null)
             {
                 // Each weapon pickup appends a new Weapon instance and sets the matching
                 // achievement's variable to 1.
-                player.weapons.Add(new Weapon(gem.weaponLoader));
+                player.weapons.Add(new Weapon(gem.weaponName));
 
-                if (gem.weaponLoader == "Sonic Shotgun")
+                if (gem.weaponName == "Sonic Shotgun")
                 {
                     achievementHandler.GetAchievement("The Classic", achievements).variable = 1;
                 }
-                if (gem.weaponLoader == "Auto Rifle")
+                if (gem.weaponName == "Auto Rifle")
                 {
                     achievementHandler.GetAchievement("Trigger Fingers", achievements).variable = 1;
                 }
-                if (gem.weaponLoader == "Mega Blaster")
+                if (gem.weaponName == "Mega Blaster")
                 {
                     achievementHandler.GetAchievement("Heavy Hitter", achievements).variable = 1;
                 }
@@ -1234,14 +1234,14 @@ namespace Intelligence
                     // screen positions, and its radius follows ep. At ep 50, cells within 110 px
                     // are cleared, 110 to 132 px become 127, and 132 to 164 px become 191. At ep
                     // 0, only a 10 px core is cleared.
-                    float ls = Vector2.Distance((new Vector2(x * fadeSize, y * fadeSize)) + camera.pos, player.Position + new Vector2(player.lightPos.X, player.lightPos.Y - 32));
-                    if (ls < player.ep * 2+10)
+                    float lightDistance = Vector2.Distance((new Vector2(x * fadeSize, y * fadeSize)) + camera.pos, player.Position + new Vector2(player.lightPos.X, player.lightPos.Y - 32));
+                    if (lightDistance < player.ep * 2+10)
                     {
                         fades[x, y] = 0;
                     }
                     for (int i = 0; i < 3; i++)
                     {
-                        if (ls > player.ep * 2 && ls < player.ep * 2 + (fadeSize * i))
+                        if (lightDistance > player.ep * 2 && lightDistance < player.ep * 2 + (fadeSize * i))
                         {
                             fades[x, y] -= 64;
                         }
@@ -1413,9 +1413,7 @@ namespace Intelligence
                 for (int x = 0; x < Width; x++)
                 {
                     Texture2D texture = tiles[x, y].Texture;
-                    // This local glow is the tile's glow texture; this.glow is the pulsing alpha
-                    // it is drawn with.
-                    Texture2D glow = tiles[x, y].Glow;
+                    Texture2D glowTexture = tiles[x, y].Glow;
                     if (texture != null)
                     {
                         // Faded-out and temporarily removed blocks are drawn translucent and
@@ -1447,7 +1445,7 @@ namespace Intelligence
                                     if (pos.X > camera.pos.X - 400 && pos.X < camera.pos.X + 800 && pos.Y > camera.pos.Y - 300 && pos.Y < camera.pos.Y + 600)
                                     {
                                         spriteBatch.Draw(texture, pos - camera.pos, Color.White);
-                                        spriteBatch.Draw(glow, pos - camera.pos, new Color(255, 255, 255, (int)this.glow));
+                                        spriteBatch.Draw(glowTexture, pos - camera.pos, new Color(255, 255, 255, (int)glow));
                                     }
                                 }
                             }
@@ -1465,7 +1463,7 @@ namespace Intelligence
                                 if (pos.X > camera.pos.X - 400 && pos.X < camera.pos.X + 800 && pos.Y > camera.pos.Y - 300 && pos.Y < camera.pos.Y + 600)
                                 {
                                     spriteBatch.Draw(texture, pos - camera.pos, Color.White);
-                                    spriteBatch.Draw(glow, pos - camera.pos, new Color(255, 255, 255, (int)this.glow));
+                                    spriteBatch.Draw(glowTexture, pos - camera.pos, new Color(255, 255, 255, (int)glow));
                                 }
                             }
                         }

@@ -47,13 +47,13 @@ namespace Intelligence
             container = deviceManager.Device.EndOpenContainer(result);
             result.AsyncWaitHandle.Close();
 
-            string firstDir = Path.Combine(container.DisplayName, "Data/SavedGames/MapData/");
-            string secondDir = Path.Combine(container.DisplayName, "Data/SavedGames/MapData_" + slot + "/");
+            string workingDir = Path.Combine(container.DisplayName, "Data/SavedGames/MapData/");
+            string slotDir = Path.Combine(container.DisplayName, "Data/SavedGames/MapData_" + slot + "/");
 
-            container.CreateDirectory(firstDir);
-            container.CreateDirectory(secondDir);
+            container.CreateDirectory(workingDir);
+            container.CreateDirectory(slotDir);
 
-            string[] destFiles = container.GetFileNames(secondDir);
+            string[] destFiles = container.GetFileNames(slotDir);
 
             foreach (string file in destFiles)
             {
@@ -65,10 +65,10 @@ namespace Intelligence
                 // A map counts as saved only if its _G file exists. Its _E, _Gen, _Term and _Npc
                 // files are then opened with OpenOrCreate, so any that are absent are created
                 // empty in both folders.
-                if (container.FileExists(firstDir + map + "_G.tea"))
+                if (container.FileExists(workingDir + map + "_G.tea"))
                 {
-                    Stream source = container.OpenFile(firstDir + map + "_G.tea", FileMode.OpenOrCreate);
-                    Stream destination = container.CreateFile(secondDir + map + "_G.tea");
+                    Stream source = container.OpenFile(workingDir + map + "_G.tea", FileMode.OpenOrCreate);
+                    Stream destination = container.CreateFile(slotDir + map + "_G.tea");
                     StreamReader sR = new StreamReader(source);
                     StreamWriter sW = new StreamWriter(destination);
 
@@ -82,8 +82,8 @@ namespace Intelligence
                     sR.Close(); sW.Close();
                     source.Close(); destination.Close();
 
-                    source = container.OpenFile(firstDir + map + "_E.tea", FileMode.OpenOrCreate);
-                    destination = container.CreateFile(secondDir + map + "_E.tea");
+                    source = container.OpenFile(workingDir + map + "_E.tea", FileMode.OpenOrCreate);
+                    destination = container.CreateFile(slotDir + map + "_E.tea");
                     sR = new StreamReader(source);
                     sW = new StreamWriter(destination);
 
@@ -95,8 +95,8 @@ namespace Intelligence
                     sR.Close(); sW.Close();
                     source.Close(); destination.Close();
 
-                    source = container.OpenFile(firstDir + map + "_Gen.tea", FileMode.OpenOrCreate);
-                    destination = container.CreateFile(secondDir + map + "_Gen.tea");
+                    source = container.OpenFile(workingDir + map + "_Gen.tea", FileMode.OpenOrCreate);
+                    destination = container.CreateFile(slotDir + map + "_Gen.tea");
                     sR = new StreamReader(source);
                     sW = new StreamWriter(destination);
 
@@ -108,8 +108,8 @@ namespace Intelligence
                     sR.Close(); sW.Close();
                     source.Close(); destination.Close();
 
-                    source = container.OpenFile(firstDir + map + "_Term.tea", FileMode.OpenOrCreate);
-                    destination = container.CreateFile(secondDir + map + "_Term.tea");
+                    source = container.OpenFile(workingDir + map + "_Term.tea", FileMode.OpenOrCreate);
+                    destination = container.CreateFile(slotDir + map + "_Term.tea");
                     sR = new StreamReader(source);
                     sW = new StreamWriter(destination);
 
@@ -121,8 +121,8 @@ namespace Intelligence
                     sR.Close(); sW.Close();
                     source.Close(); destination.Close();
 
-                    source = container.OpenFile(firstDir + map + "_Npc.tea", FileMode.OpenOrCreate);
-                    destination = container.CreateFile(secondDir + map + "_Npc.tea");
+                    source = container.OpenFile(workingDir + map + "_Npc.tea", FileMode.OpenOrCreate);
+                    destination = container.CreateFile(slotDir + map + "_Npc.tea");
                     sR = new StreamReader(source);
                     sW = new StreamWriter(destination);
 
@@ -152,13 +152,13 @@ namespace Intelligence
             container = deviceManager.Device.EndOpenContainer(result);
             result.AsyncWaitHandle.Close();
 
-            string firstDir = Path.Combine(container.DisplayName, "Data/SavedGames/MapData/");
-            string secondDir = Path.Combine(container.DisplayName, "Data/SavedGames/MapData_" + slot + "/");
+            string workingDir = Path.Combine(container.DisplayName, "Data/SavedGames/MapData/");
+            string slotDir = Path.Combine(container.DisplayName, "Data/SavedGames/MapData_" + slot + "/");
 
-            container.CreateDirectory(firstDir);
-            container.CreateDirectory(secondDir);
+            container.CreateDirectory(workingDir);
+            container.CreateDirectory(slotDir);
 
-            string[] destFiles = container.GetFileNames(firstDir);
+            string[] destFiles = container.GetFileNames(workingDir);
 
             foreach (string file in destFiles)
             {
@@ -167,10 +167,10 @@ namespace Intelligence
 
             foreach (string map in maps)
             {
-                if (container.FileExists(secondDir + map + "_G.tea"))
+                if (container.FileExists(slotDir + map + "_G.tea"))
                 {
-                    Stream source = container.OpenFile(secondDir + map + "_G.tea", FileMode.Open);
-                    Stream destination = container.CreateFile(firstDir + map + "_G.tea");
+                    Stream source = container.OpenFile(slotDir + map + "_G.tea", FileMode.Open);
+                    Stream destination = container.CreateFile(workingDir + map + "_G.tea");
                     StreamReader sR = new StreamReader(source);
                     StreamWriter sW = new StreamWriter(destination);
 
@@ -182,8 +182,8 @@ namespace Intelligence
                     sR.Close(); sW.Close();
                     source.Close(); destination.Close();
 
-                    source = container.OpenFile(secondDir + map + "_E.tea", FileMode.Open);
-                    destination = container.CreateFile(firstDir + map + "_E.tea");
+                    source = container.OpenFile(slotDir + map + "_E.tea", FileMode.Open);
+                    destination = container.CreateFile(workingDir + map + "_E.tea");
                     sR = new StreamReader(source);
                     sW = new StreamWriter(destination);
 
@@ -195,8 +195,8 @@ namespace Intelligence
                     sR.Close(); sW.Close();
                     source.Close(); destination.Close();
 
-                    source = container.OpenFile(secondDir + map + "_Gen.tea", FileMode.Open);
-                    destination = container.CreateFile(firstDir + map + "_Gen.tea");
+                    source = container.OpenFile(slotDir + map + "_Gen.tea", FileMode.Open);
+                    destination = container.CreateFile(workingDir + map + "_Gen.tea");
                     sR = new StreamReader(source);
                     sW = new StreamWriter(destination);
 
@@ -208,8 +208,8 @@ namespace Intelligence
                     sR.Close(); sW.Close();
                     source.Close(); destination.Close();
 
-                    source = container.OpenFile(secondDir + map + "_Term.tea", FileMode.Open);
-                    destination = container.CreateFile(firstDir + map + "_Term.tea");
+                    source = container.OpenFile(slotDir + map + "_Term.tea", FileMode.Open);
+                    destination = container.CreateFile(workingDir + map + "_Term.tea");
                     sR = new StreamReader(source);
                     sW = new StreamWriter(destination);
 
@@ -221,8 +221,8 @@ namespace Intelligence
                     sR.Close(); sW.Close();
                     source.Close(); destination.Close();
 
-                    source = container.OpenFile(secondDir + map + "_Npc.tea", FileMode.Open);
-                    destination = container.CreateFile(firstDir + map + "_Npc.tea");
+                    source = container.OpenFile(slotDir + map + "_Npc.tea", FileMode.Open);
+                    destination = container.CreateFile(workingDir + map + "_Npc.tea");
                     sR = new StreamReader(source);
                     sW = new StreamWriter(destination);
 

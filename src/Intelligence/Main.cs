@@ -469,7 +469,7 @@ namespace Intelligence
                          levelHandler.PermEmptyObjectData(deviceManager, ref container);
                          achievementHandler.Load(deviceManager, ref container, achievements);
                          sound.PlayMusic(level.music);
-                         system.credits = 0;
+                         system.bolts = 0;
                          system.money   = 0;
                          nameSelector   = new NameSelector("Jacob");
                          currentState   = CurrentState.NameSelection;
@@ -627,7 +627,7 @@ namespace Intelligence
                    sound.PlaySfx("equip");
                    if (level.scene.choice == 0)
                    {
-                     system.credits = system.credits + 5;
+                     system.bolts = system.bolts + 5;
                    }
                    if (level.scene.choice == 1)
                    {
@@ -870,17 +870,17 @@ namespace Intelligence
                   {
                     miranda = 1;
                   }
-                  system.credits = 0;
+                  system.bolts = 0;
                   system.money = 0;
                   LoadContent();
                   // The ending save replaces the logo that LoadContent began, so its player is let
                   // go.
                   vPlayer.Dispose();
                   // The bonus for each ending is applied after the reset, so it carries into the
-                  // ending save: 200 credits for Claire, 300 money for Miranda.
+                  // ending save: 200 bolts for Claire, 300 money for Miranda.
                   if (claire == 1)
                   {
-                    system.credits = 200;
+                    system.bolts = 200;
                   }
                   if (miranda == 1)
                   {
@@ -910,7 +910,7 @@ namespace Intelligence
          if (keyboard.IsKeyDown(Keys.P) || buttons.IsButtonDown(Buttons.Y))
          {
            //Handles activating doors, save files, generators, terminals, npcs and vendors
-           int x = 0;
+           int exitIndex = 0;
            foreach (Point exit in level.exits)
            {
              bool allGenerators    = true;
@@ -919,11 +919,11 @@ namespace Intelligence
              bool allObjects        = true;
              // An exit with an empty map path never opens. mapPaths is indexed in the same order
              // as level.exits.
-             if (level.mapPaths[x] == "")
+             if (level.mapPaths[exitIndex] == "")
              {
                allObjects = false;
              }
-             x++;
+             exitIndex++;
              // Every generator must be on for a low-power exit to open. While any generator is
              // off, the blocking scene is shown, but only if no other scene is playing.
              foreach (Point node in level.lowPowerExits)
@@ -982,9 +982,9 @@ namespace Intelligence
                if (player.EventRectangle.Contains(exit))
                {
                  level.OnExitReached(sound, ref player);
-                 // x has already been incremented, so x - 1 is the index of this exit. It selects
-                 // the path and entry point used when ReachedExit is handled.
-                 level.mapEntry = x - 1;
+                 // exitIndex has already been incremented, so exitIndex - 1 is this exit's index.
+                 // It selects the path and entry point used when ReachedExit is handled.
+                 level.mapEntry = exitIndex - 1;
                }
              }
            }
@@ -1331,7 +1331,7 @@ namespace Intelligence
        {
          // The HUD is placed at fixed coordinates inside the 24-pixel border.
          batch.Draw(bitTex, new Rectangle(56, 24, 36, 36), Color.White);
-         font.Draw(batch, font.small, "" + system.credits, new Vector2(96, 32));
+         font.Draw(batch, font.small, "" + system.bolts, new Vector2(96, 32));
 
          batch.Draw(billTex, new Rectangle(152, 24, 64, 32), Color.White);
          font.Draw(batch, font.small, "" + system.money, new Vector2(224, 32));

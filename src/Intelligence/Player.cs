@@ -601,21 +601,21 @@ namespace Intelligence
                     {
                         // TillEnemiesGone tiles are solid on both axes, resolved along the
                         // shallower overlap.
-                        Rectangle tileX = level.GetBounds(x, y);
-                        Vector2 depthX = RectangleExtensions.GetIntersectionDepth(bounds, tileX);
-                        if (depthX != Vector2.Zero)
+                        Rectangle tileBounds = level.GetBounds(x, y);
+                        Vector2 depth = RectangleExtensions.GetIntersectionDepth(bounds, tileBounds);
+                        if (depth != Vector2.Zero)
                         {
-                            float absDepthX = Math.Abs(depthX.X);
-                            float absDepthY = Math.Abs(depthX.Y);
+                            float absDepthX = Math.Abs(depth.X);
+                            float absDepthY = Math.Abs(depth.Y);
 
                             if (absDepthY < absDepthX || collision == TileCollision.Platform)
                             {
-                                if (previousBottom <= tileX.Top)
+                                if (previousBottom <= tileBounds.Top)
                                     isOnGround = true;
 
                                 if (collision == TileCollision.TillEnemiesGone || IsOnGround)
                                 {
-                                    Position = new Vector2(Position.X, Position.Y + depthX.Y);
+                                    Position = new Vector2(Position.X, Position.Y + depth.Y);
                                     // Bounds are refreshed after every push so later tiles in the
                                     // loop are tested against the corrected position.
                                     bounds = BoundingRectangle;
@@ -625,7 +625,7 @@ namespace Intelligence
                             {
                                 if (collision == TileCollision.TillEnemiesGone)
                                 {
-                                    Position = new Vector2(Position.X + depthX.X, Position.Y);
+                                    Position = new Vector2(Position.X + depth.X, Position.Y);
                                     bounds = BoundingRectangle;
                                 }
                             }

@@ -80,9 +80,9 @@ namespace Intelligence
                     {
                         // Armour is paid in bolts, not credits: 10 at level 1, rising by 5 per
                         // level.
-                        if (system.credits >= 10 + 5 * (player.level - 1))
+                        if (system.bolts >= 10 + 5 * (player.level - 1))
                         {
-                            system.credits -= 10 + 5 * (player.level - 1);
+                            system.bolts -= 10 + 5 * (player.level - 1);
                             player.level++;
 
                             sound.PlaySfx("decision");

@@ -39,7 +39,7 @@ namespace Intelligence
         public int maxLife;
         public int reloadRate;
         public int reloadTimer;
-        public bool peircing;
+        public bool piercing;
         public bool blocking;
         public string fireSound;
         public int fireType;
@@ -69,7 +69,7 @@ namespace Intelligence
         /// attack, fire type, energy, max ammo, bullet life, speed, reload ms, piercing, blocking,
         /// fire sound.
         /// </summary>
-        public Weapon(string filename)
+        public Weapon(string weaponName)
         {
             //reads from list of all weapons until the named one is found.
             StreamReader sr;
@@ -78,7 +78,7 @@ namespace Intelligence
             string currentLine = sr.ReadLine();
             string[] parts = currentLine.Split('\t');
 
-            while (parts[0] != filename)
+            while (parts[0] != weaponName)
             {
                 currentLine = sr.ReadLine();
                 parts = currentLine.Split('\t');
@@ -124,7 +124,7 @@ namespace Intelligence
             // Starts fully reloaded-waiting: the timer counts down from the reload rate.
             reloadTimer = reloadRate;
 
-            peircing = bool.Parse(parts[10]);
+            piercing = bool.Parse(parts[10]);
             blocking = bool.Parse(parts[11]);
             fireSound = parts[12];
         }

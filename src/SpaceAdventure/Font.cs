@@ -95,12 +95,12 @@ namespace SpaceAdventure
             batch.DrawString(font, input, pos, new Color(150, 150, 150));
         }
 
-        public void DrawColor(SpriteBatch batch, SpriteFont font, string input, Vector2 pos, Color whatever)
+        public void DrawColor(SpriteBatch batch, SpriteFont font, string input, Vector2 pos, Color textColor)
         {
             batch.DrawString(font, input, pos + new Vector2(2, 2), new Color(0, 0, 0, 150));
             // This is the only overload whose text colour comes from the argument rather than the
             // colour field.
-            batch.DrawString(font, input, pos, whatever);
+            batch.DrawString(font, input, pos, textColor);
         }
     }
 }

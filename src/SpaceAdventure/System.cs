@@ -13,7 +13,7 @@ namespace SpaceAdventure
 {
     public class System
     {
-        public int credits;
+        public int bolts;
         public int money;
         public int[] variables;
         public List<SaveFile> saveFiles;
@@ -108,7 +108,7 @@ namespace SpaceAdventure
                 sw.WriteLine(menu.seconds_played);
                 sw.WriteLine(menu.minutes_played);
                 sw.WriteLine(menu.hours_played);
-                sw.WriteLine(credits);
+                sw.WriteLine(bolts);
                 sw.WriteLine(money);
                 sw.WriteLine(menu.playerColor.R);
                 sw.WriteLine(menu.playerColor.G);
@@ -160,15 +160,15 @@ namespace SpaceAdventure
 
                 result.AsyncWaitHandle.Close();
 
-                string savegameCharacterDirectory = Path.Combine(container.DisplayName, "Data/SavedGames/");
+                string savegameDirectory = Path.Combine(container.DisplayName, "Data/SavedGames/");
 
                 // The directory is created even when it exists, then the open below throws for a
                 // missing slot and lands in the catch.
-                container.CreateDirectory(savegameCharacterDirectory);
+                container.CreateDirectory(savegameDirectory);
 
-                string characterName = savegameCharacterDirectory + "system_" + (pos) + ".tea";
+                string filename = savegameDirectory + "system_" + (pos) + ".tea";
 
-                Stream stream = container.OpenFile(characterName, FileMode.Open);
+                Stream stream = container.OpenFile(filename, FileMode.Open);
                 using StreamReader sr = new StreamReader(stream);
 
                 player.name = sr.ReadLine();
@@ -205,7 +205,7 @@ namespace SpaceAdventure
                 menu.seconds_played = int.Parse(sr.ReadLine(), CultureInfo.InvariantCulture);
                 menu.minutes_played = int.Parse(sr.ReadLine(), CultureInfo.InvariantCulture);
                 menu.hours_played = int.Parse(sr.ReadLine(), CultureInfo.InvariantCulture);
-                credits = int.Parse(sr.ReadLine(), CultureInfo.InvariantCulture);
+                bolts = int.Parse(sr.ReadLine(), CultureInfo.InvariantCulture);
                 money = int.Parse(sr.ReadLine(), CultureInfo.InvariantCulture);
                 // These three lines must each fit in a byte (0 to 255).
                 menu.playerColor = new Color(byte.Parse(sr.ReadLine()), byte.Parse(sr.ReadLine()), byte.Parse(sr.ReadLine()));
@@ -249,16 +249,16 @@ namespace SpaceAdventure
 
                     result.AsyncWaitHandle.Close();
 
-                    string savegameCharacterDirectory = Path.Combine(container.DisplayName, "Data/SavedGames/");
+                    string savegameDirectory = Path.Combine(container.DisplayName, "Data/SavedGames/");
 
-                    if (!container.DirectoryExists(savegameCharacterDirectory))
+                    if (!container.DirectoryExists(savegameDirectory))
                     {
-                        container.CreateDirectory(savegameCharacterDirectory);
+                        container.CreateDirectory(savegameDirectory);
                     }
 
-                    string characterName = savegameCharacterDirectory + "system_" + pos + ".tea";
+                    string filename = savegameDirectory + "system_" + pos + ".tea";
 
-                    Stream stream = container.OpenFile(characterName, FileMode.Open);
+                    Stream stream = container.OpenFile(filename, FileMode.Open);
                     using StreamReader sr = new StreamReader(stream);
 
                     // Skips the player name; only the level, position and play time are needed for

@@ -31,14 +31,14 @@ namespace StarCrossII
 		{
 
 		}
-        public Achievement(string filename)
+        public Achievement(string achievementHandle)
         {
             // Rows are handle, description, goal, score, texture path and mystery texture path.
             StreamReader achievementFile = new StreamReader("Data/Database/Achievement.txt");
             string[] read = achievementFile.ReadLine().Split('\t');
             // Scans until an exact handle match; if none exists ReadLine returns null at the end
             // and Split throws.
-            while(read[0] != filename)
+            while(read[0] != achievementHandle)
             {
                 read = achievementFile.ReadLine().Split('\t');
             }

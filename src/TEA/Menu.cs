@@ -39,7 +39,7 @@ namespace TEA
         public int hours_played;
         public int minutes_played;
         public int seconds_played;
-        public int milleseconds_played;
+        public int milliseconds_played;
         public Vector2[] pos = new Vector2[3];
         public Color playerColor = Color.White;
 
@@ -383,7 +383,7 @@ namespace TEA
                 // The fields hold milliseconds, so they are divided by 3600000, 60000 and 1000 for
                 // display.
                 font.Draw( batch, font.medium, "Time: " + ( hours_played / 3600000 ) + ":" + ( minutes_played / 60000 ) + ":" + ( seconds_played / 1000 ), new Vector2( 128, 384 ) );
-                font.Draw( batch, font.medium, "Bolts: " + system.credits, new Vector2( 128, 416 ) );
+                font.Draw( batch, font.medium, "Bolts: " + system.bolts, new Vector2( 128, 416 ) );
                 font.Draw( batch, font.medium, "Credits: " + system.money, new Vector2( 128, 448 ) );
 
                 // Hub rows are 32 px apart, starting at y 68.

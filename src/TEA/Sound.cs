@@ -64,10 +64,10 @@ namespace TEA
             if (bgm != null)
                 bgm.Pause();
         }
-        public void PlaySfx(string song_name)
+        public void PlaySfx(string cue_name)
         {
             // Each call takes a fresh cue, so the same effect can overlap itself.
-            sfx.Add(sound_bank.GetCue(song_name));
+            sfx.Add(sound_bank.GetCue(cue_name));
             sfx[sfx.Count - 1].Play();
         }
         public void StopSfx()

@@ -363,7 +363,7 @@ namespace Intelligence.Tests
             NewGame();
             EnterLevel("Blue Scar - Chamber A", 0);
             Main.currentState = Main.CurrentState.Explore; // the fade is not awaited
-            Sys.credits = 50;
+            Sys.bolts = 50;
             Level.scene = new Scene("Savior A") { on = false, end = true };
             f.Step(1);
 
@@ -383,7 +383,7 @@ namespace Intelligence.Tests
             Assert.Equal(Menu.MenuState.EndingSave, Menu.current_state);
             Assert.Equal(MediaState.Stopped, (MediaState)f.Get<dynamic>("vPlayer").State); // the reset's logo
             Assert.Equal(1, Sys.variables[5]);
-            Assert.Equal(200, Sys.credits);
+            Assert.Equal(200, Sys.bolts);
             Assert.Equal(0, Sys.money);
 
             Tap(Keys.Enter);

@@ -413,7 +413,7 @@ namespace Intelligence.Tests
 
             f.Run(200, Keys.D);
             Assert.Equal(5, system.money);
-            Assert.Equal(1, system.credits);
+            Assert.Equal(1, system.bolts);
             Assert.Equal(250 + 32, P.MaxMoveSpeed);
             Assert.Equal(0.65f + 0.65f, P.MaxJumpTime);
             Assert.Equal("Sonic Shotgun", P.weapons[1].name);

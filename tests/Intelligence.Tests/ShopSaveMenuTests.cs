@@ -85,7 +85,7 @@ public class ShopSaveMenuTests : PlayTests
         Assert.Equal((gun.maxAmmo, 0), (gun.ammo, Sys.money));
         f.Run(70);
 
-        Sys.credits = 25; // 10 bolts at suit level 1, then 15
+        Sys.bolts = 25; // 10 bolts at suit level 1, then 15
         Medal("Professional").variable = Medal("Military Grade").variable = 0;
         for (int level = 2; level <= 3; level++)
         {
@@ -95,7 +95,7 @@ public class ShopSaveMenuTests : PlayTests
             Assert.Equal(level, P.level);
             f.Run(70);
         }
-        Assert.Equal((0, 2, 2, 2), (Sys.credits, Sys.variables[2], Medal("Professional").variable, Medal("Military Grade").variable));
+        Assert.Equal((0, 2, 2, 2), (Sys.bolts, Sys.variables[2], Medal("Professional").variable, Medal("Military Grade").variable));
     }
 
     [Fact]
@@ -114,13 +114,13 @@ public class ShopSaveMenuTests : PlayTests
         f.Run(5);
         Assert.Equal(Main.CurrentState.Explore, State);
 
-        Sys.credits = 10;
+        Sys.bolts = 10;
         Use(L.armorVendors[0]);
         Answer(Keys.Back);
         Assert.Equal(Shop.CurrentState.Exit, Shop.currentState);
         f.Run(65);
         Assert.Equal(Main.CurrentState.Explore, State);
-        Assert.Equal((1, 10), (P.level, Sys.credits));
+        Assert.Equal((1, 10), (P.level, Sys.bolts));
     }
 
     [Fact]
@@ -138,7 +138,7 @@ public class ShopSaveMenuTests : PlayTests
             P.name = "Ada";
             (P.hp, P.maxHp, P.ep, P.maxEp, P.level, P.MaxMoveSpeed, P.MaxJumpTime) = (40, 80, 30, 85, 3, 282.5f, 0.65f);
             P.weapons.Add(new Weapon("Auto Rifle") { ammo = 7, reloadRate = 75, attack = 4 });
-            (Sys.credits, Sys.money, Sys.variables[5], Sys.variables[99]) = (12, 345, 1, 7);
+            (Sys.bolts, Sys.money, Sys.variables[5], Sys.variables[99]) = (12, 345, 1, 7);
             Menu.playerColor = new Color(10, 20, 30);
             Main.screenSize = new Rectangle(30, 28, 740, 545);
             P.Position += new Vector2(0.25f, 0); // between pixels, as running can leave him
@@ -159,7 +159,7 @@ public class ShopSaveMenuTests : PlayTests
             Assert.Equal(P.weapons.Select(w => (w.name, w.ammo, w.reloadRate, w.attack)),
                 p.weapons.Select(w => (w.name, w.ammo, w.reloadRate, w.attack)));
             Assert.Equal((Menu.seconds_played, Menu.minutes_played, Menu.hours_played, 12, 345, new Color(10, 20, 30)),
-                (menu.seconds_played, menu.minutes_played, menu.hours_played, back.credits, back.money, menu.playerColor));
+                (menu.seconds_played, menu.minutes_played, menu.hours_played, back.bolts, back.money, menu.playerColor));
             Assert.Equal(new Rectangle(30, 28, 740, 545), Main.screenSize);
             Assert.Equal(Sys.variables, back.variables);
 

@@ -309,7 +309,7 @@ public class StoryTests : PlayTests
         EndStoryBoard("Chapter III Cleared");
 
         Weapon beam = P.weapons[0];
-        int reload = beam.reloadRate, attack = beam.attack, credits = Sys.credits, money = Sys.money;
+        int reload = beam.reloadRate, attack = beam.attack, bolts = Sys.bolts, money = Sys.money;
         Use(Npc(0));
         EndScene("Still Waiting");
         Assert.Equal(((int)(reload * 0.75f), attack), (beam.reloadRate, beam.attack));
@@ -319,10 +319,10 @@ public class StoryTests : PlayTests
 
         Use(Npc(1));
         EndScene("Free Ride");
-        Assert.Equal((credits + 5, money), (Sys.credits, Sys.money));
+        Assert.Equal((bolts + 5, money), (Sys.bolts, Sys.money));
         L.scene = new Scene("Free Ride");
         EndScene("Free Ride", choice: 1);
-        Assert.Equal((credits + 5, money + 300), (Sys.credits, Sys.money));
+        Assert.Equal((bolts + 5, money + 300), (Sys.bolts, Sys.money));
 
         Use(L.terminals[1].point);
         EndScene("Happier Times");
